@@ -3,12 +3,6 @@ using System;
 namespace SetupBootstrapper 
 {
     /// <summary>
-    /// Callbacks that let the owner compute disk cost and react to a changed directory for a given
-    /// CustomDir.
-    /// </summary>
-    public delegate long featureCost(CustomDir cDirectory);
-    public delegate void setDir(CustomDir cDirectory);
-    /// <summary>
     /// An editable install target folder shown to the user. It keeps the default path, so the
     /// current path can be compared with it or reset to it.
     /// </summary>

@@ -10,14 +10,6 @@ using Microsoft.Deployment.WindowsInstaller.Package;
 
 namespace SetupBootstrapper
 {
-    enum MSIProperty
-    {
-        ProductCode,
-        ProductName,
-        ProductVersion,
-        UpgradeCode,
-    }
-
     /// <summary>
     /// represantation of a msi software package
     /// </summary>

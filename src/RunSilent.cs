@@ -96,7 +96,8 @@ namespace SetupBootstrapper
 
         private void package_MsiStatusUpdate(string status)
         {
-            Console.WriteLine("\n" + status + " " + this.currentPackage.Name);
+            // Before the first package the status is the eLicenser Control Center's.
+            Console.WriteLine("\n" + status + " " + (this.currentPackage != null ? this.currentPackage.Name : "eLicenser Control Center"));
         }
         private void package_NewMsiMessage(string message)
         {

@@ -167,6 +167,10 @@ namespace SetupBootstrapper
         /// </summary>
         install,
         /// <summary>
+        /// no request has been made yet
+        /// </summary>
+        none,
+        /// <summary>
         /// request to reinstall a installation
         /// </summary>
         reinstall,
@@ -181,7 +185,22 @@ namespace SetupBootstrapper
         /// <summary>
         /// request to update a installation
         /// </summary>
-        update
+        update,
+        /// <summary>
+        /// the installation waits for another one and counts as already set when its turn comes
+        /// </summary>
+        waiting
+    }
+
+    /// <summary>
+    /// Registry roots of the Root column of an msi RegLocator table
+    /// </summary>
+    public enum MsiRootPath
+    {
+        CLASSES_ROOT = 0,
+        CURRENT_USER = 1,
+        LOCAL_MACHINE = 2,
+        USERS = 3
     }
     #endregion
 
