@@ -483,10 +483,10 @@ namespace SetupBootstrapper
                                     {
                                         this.guidedactivation = true;
                                     }
-                                }
-                                if (reader.Name == "default" && reader.Value == "checked")
-                                {
-                                    this.gaActivated = true;
+                                    if (reader.Name == "default" && reader.Value == "checked")
+                                    {
+                                        this.gaActivated = true;
+                                    }
                                 }
                                 break;
 
@@ -498,18 +498,18 @@ namespace SetupBootstrapper
                                     {
                                         tempGroup = new MSIGroup(reader.Value, "x64");
                                     }
-                                }
-                                if (reader.Name == "default" && reader.Value == "disabled")
-                                {
-                                    disabled.Add(tempGroup.Name);
-                                }
-                                if (reader.Name == "Disk" && IsNumber(reader.Value))
-                                {
-                                    tempGroup.Media = this.Media[Convert.ToInt32(reader.Value) - 1];
-                                }
-                                if (reader.Name == "parent")
-                                {
-                                    parents.Add(tempGroup.Name, reader.Value);
+                                    if (reader.Name == "default" && reader.Value == "disabled")
+                                    {
+                                        disabled.Add(tempGroup.Name);
+                                    }
+                                    if (reader.Name == "Disk" && IsNumber(reader.Value))
+                                    {
+                                        tempGroup.Media = this.Media[Convert.ToInt32(reader.Value) - 1];
+                                    }
+                                    if (reader.Name == "parent")
+                                    {
+                                        parents.Add(tempGroup.Name, reader.Value);
+                                    }
                                 }
                                 break;
 

@@ -690,7 +690,9 @@ namespace SetupBootstrapper
             string s = customDir.TargetDirectory;
             if (textbox.Width <= 340)
             {
-                s = s.Replace(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu), "Startmenu");
+                // A system without a start menu folder has nothing to shorten there.
+                if (Environment.GetFolderPath(Environment.SpecialFolder.StartMenu) != "")
+                    s = s.Replace(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu), "Startmenu");
                 s = s.Replace(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Microsoft\Windows\Start Menu", "CommonStartMenu");
                 s = s.Replace(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "CommonAppDataFolder");
                 s = s.Replace(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "AppDataFolder");
