@@ -17,9 +17,12 @@ namespace SetupBootstrapper
         public int Print(int charFrom, int charTo, PrintPageEventArgs e)
         {
             string text = this.Text.Substring(charFrom, charTo - charFrom);
+            // The page is drawn in points; the margins are given in hundredths of an inch.
+            e.Graphics.PageUnit = GraphicsUnit.Point;
+            RectangleF area = new RectangleF(e.MarginBounds.X * 0.72f, e.MarginBounds.Y * 0.72f, e.MarginBounds.Width * 0.72f, e.MarginBounds.Height * 0.72f);
             int charsFitted, linesFilled;
-            e.Graphics.MeasureString(text, this.Font, e.MarginBounds.Size, StringFormat.GenericTypographic, out charsFitted, out linesFilled);
-            e.Graphics.DrawString(text.Substring(0, charsFitted), this.Font, Brushes.Black, e.MarginBounds, StringFormat.GenericTypographic);
+            e.Graphics.MeasureString(text, this.Font, area.Size, StringFormat.GenericTypographic, out charsFitted, out linesFilled);
+            e.Graphics.DrawString(text.Substring(0, charsFitted), this.Font, Brushes.Black, area, StringFormat.GenericTypographic);
             return charFrom + charsFitted;
         }
     }

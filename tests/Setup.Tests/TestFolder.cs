@@ -17,6 +17,7 @@ namespace SetupBootstrapper.Tests
         static readonly string repository = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(new Uri(typeof(TestFolder).Assembly.CodeBase).LocalPath), "../../../../.."));
         static readonly string sampleBuild = Path.Combine(repository, "src/bin/Debug/net48");
         static readonly string sampleSources = Path.Combine(repository, "stubs/product");
+        public static readonly string Stubs = Path.Combine(repository, "stubs");
 
         // Mono reads it once a process, so the machine's hive is one for all tests; each test
         // starts and ends with no installed products.
@@ -25,6 +26,10 @@ namespace SetupBootstrapper.Tests
         public readonly string Dir;
         public readonly string Home;
         public readonly string ProgramFilesX86;
+        /// <summary>
+        /// Where the stand-ins of stubs/ record how they were started.
+        /// </summary>
+        public readonly string StubLog;
 
         public TestFolder(bool win64 = true)
         {
@@ -40,6 +45,8 @@ namespace SetupBootstrapper.Tests
             Environment.SetEnvironmentVariable("USERPROFILE", Home);
             Environment.SetEnvironmentVariable("PUBLIC", Path.Combine(root, "public"));
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
+            StubLog = Path.Combine(root, "stubs.log");
+            Environment.SetEnvironmentVariable("STUB_LOG", StubLog);
             ClearProducts();
         }
 
@@ -49,13 +56,29 @@ namespace SetupBootstrapper.Tests
         public TestFolder With(params string[] files)
         {
             foreach (string file in files)
-                File.Copy(Path.Combine(sampleBuild, file), Path.Combine(Dir, file), true);
+                System.IO.File.Copy(Path.Combine(sampleBuild, file), Path.Combine(Dir, file), true);
             return this;
         }
 
         public TestFolder Xml(string body)
         {
-            File.WriteAllText(Path.Combine(Dir, "Setup.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<setup>" + body + "</setup>");
+            System.IO.File.WriteAllText(Path.Combine(Dir, "Setup.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<setup>" + body + "</setup>");
+            return this;
+        }
+
+        public TestFolder File(string name, string content)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(Dir, name)));
+            System.IO.File.WriteAllText(Path.Combine(Dir, name), content);
+            return this;
+        }
+
+        /// <summary>
+        /// Gives a package the sample's ControlEvent row, so that its folder is offered.
+        /// </summary>
+        public TestFolder OfferFolder(string file)
+        {
+            run("msibuild", "\"" + Path.Combine(Dir, file) + "\" -i ControlEvent.idt", sampleSources, null);
             return this;
         }
 
@@ -75,9 +98,29 @@ namespace SetupBootstrapper.Tests
         public string Run(params string[] args)
         {
             foreach (string file in Directory.GetFiles(sampleBuild).Where(f => f.EndsWith(".dll") || f.EndsWith(".so") || Path.GetFileName(f).StartsWith("Setup.exe")))
-                File.Copy(file, Path.Combine(Dir, Path.GetFileName(file)), true);
+                System.IO.File.Copy(file, Path.Combine(Dir, Path.GetFileName(file)), true);
             Dictionary<string, string> env = new Dictionary<string, string> { { "HOME", Home }, { "MONO_IOMAP", "all" } };
             return run("mono", "\"" + Path.Combine(Dir, "Setup.exe") + "\" " + string.Join(" ", args), Dir, env);
+        }
+
+        /// <summary>
+        /// What the stand-ins recorded, once one of them has (they run on their own).
+        /// </summary>
+        public string Recorded()
+        {
+            for (int i = 0; i < 50 && !System.IO.File.Exists(StubLog); i++)
+                System.Threading.Thread.Sleep(100);
+            System.Threading.Thread.Sleep(100);
+            return System.IO.File.ReadAllText(StubLog);
+        }
+
+        /// <summary>
+        /// The number of pages of a PDF file, as pdfinfo reads it.
+        /// </summary>
+        public static int Pages(string pdf)
+        {
+            string info = run("pdfinfo", "\"" + pdf + "\"", Path.GetTempPath(), null);
+            return int.Parse(info.Split('\n').Single(l => l.StartsWith("Pages:")).Substring(6).Trim());
         }
 
         static string run(string program, string arguments, string workingDir, Dictionary<string, string> env)
