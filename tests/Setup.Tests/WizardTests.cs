@@ -192,5 +192,184 @@ namespace SetupBootstrapper.Tests
                 System.Globalization.CultureInfo.CurrentCulture = culture;
             }
         }
+    
+        static void toCustomizePage(Wizard wizard)
+        {
+            wizard.Click("btn_Next");
+            wizard.Click("rb_Agree");
+            while (wizard.Page != "pn_Customize")
+                wizard.Click("btn_Next");
+        }
+
+        static Control choice(Control[] row, string name)
+        {
+            return row[1].Controls.Find(name, true).FirstOrDefault();
+        }
+
+        static void choose(Control[] row, string name)
+        {
+            ((RadioButton)choice(row, name)).PerformClick();
+            Application.DoEvents();
+        }
+
+        [Fact]
+        public void CustomizeRowsOfferTheChoicesOfTheirStateAndChangeTheInstallList()
+        {
+            using (TestFolder folder = sample())
+            using (Wizard wizard = new Wizard(folder))
+            {
+                toCustomizePage(wizard);
+                List<Control[]> rows = wizard.Rows;
+                Assert.Equal(4, rows.Count);
+                Assert.True(rows[0][1].Visible);
+                wizard.Key(Keys.Down);
+                Assert.True(rows[1][1].Visible);
+                Assert.False(rows[0][1].Visible);
+                wizard.Key(Keys.Up);
+                wizard.Key(Keys.Up);
+                Assert.True(rows[3][1].Visible);
+                Wizard.Raise(rows[1][0], "OnClick", System.EventArgs.Empty);
+                Assert.True(rows[1][1].Visible);
+
+                Control[] tools = rows[1];
+                Assert.Equal("Customize: Tools", tools[1].Text);
+                Assert.NotNull(choice(tools, "radioInstall"));
+                Assert.Null(choice(tools, "radioReinstall"));
+                Assert.Contains(tools[1].Controls.OfType<Label>(), l => l.Text == "Required disk space: 95 bytes");
+                Assert.Equal(folder.ProgramFilesX86 + "\\Cytador\\Tools", choice(tools, "cstmDirTb_INSTALLDIR").Text);
+                Control[] patch = rows[2];
+                Assert.Null(choice(patch, "radioUpdate"));
+                Assert.Contains(patch[1].Controls.OfType<Label>(), l => l.Text == "This update is for Cytador Studio, which is not installed.");
+
+                choose(rows[3], "radioIgnore");
+                wizard.Click("btn_Next");
+                Assert.DoesNotContain("Studio Sounds", wizard.Labels("pn_Install"));
+                Assert.Contains("Tools", wizard.Labels("pn_Install"));
+            }
+        }
+
+        [Fact]
+        public void InstalledPackagesOfferReinstallAndUninstallAndTheirPatchAnUpdate()
+        {
+            using (TestFolder folder = sample())
+            {
+                Microsoft.Deployment.WindowsInstaller.Installer.InstallProduct(Path.Combine(folder.Dir, "Studio_64bit.msi"), "");
+                using (Wizard wizard = new Wizard(folder))
+                {
+                    toCustomizePage(wizard);
+                    Control[] studio = wizard.Rows[0], patch = wizard.Rows[2];
+                    Assert.Null(choice(studio, "radioInstall"));
+                    Assert.NotNull(choice(studio, "radioReinstall"));
+                    Assert.True(((RadioButton)choice(patch, "radioUpdate")).Checked);
+                    choose(studio, "radioUninstall");
+                    wizard.Click("btn_Next");
+                    List<string> labels = wizard.Labels("pn_Install");
+                    Assert.Equal("Studio", labels[labels.IndexOf("Packages to uninstall:") + 1]);
+                    Assert.Equal("Studio 64bit 5.0.1 Update", labels[labels.IndexOf("Packages to update:") + 1]);
+                }
+            }
+        }
+
+        [Fact]
+        public void AChildRowIsLockedWhileItsParentIsToBeInstalled()
+        {
+            using (TestFolder folder = sample())
+            using (Wizard wizard = new Wizard(folder))
+            {
+                toCustomizePage(wizard);
+                Control[] studio = wizard.Rows[0], tools = wizard.Rows[1];
+                Assert.False(choice(tools, "radioIgnore").Enabled);
+                choose(studio, "radioIgnore");
+                Assert.True(choice(tools, "radioIgnore").Enabled);
+                choose(tools, "radioIgnore");
+                choose(studio, "radioInstall");
+                Assert.True(((RadioButton)choice(tools, "radioInstall")).Checked);
+                Assert.False(choice(tools, "radioIgnore").Enabled);
+            }
+        }
+
+        [Fact]
+        public void SharedFoldersChangeTogetherAndFollowTheAllUsersSwitch()
+        {
+            using (TestFolder folder = sample().OfferFolder("SoundsCore.msi").Xml(sampleXml + "<sharedDir dir=\"INSTALLDIR\"/>"))
+            using (Wizard wizard = new Wizard(folder))
+            {
+                toCustomizePage(wizard);
+                TextBox tools = (TextBox)choice(wizard.Rows[1], "cstmDirTb_INSTALLDIR");
+                string chosen = Path.Combine(folder.Home, "Cytador");
+                tools.Text = chosen;
+                Wizard.Raise(tools, "OnLeave", System.EventArgs.Empty);
+                Assert.Equal(chosen, wizard.Setup.Groups[0].CustomDirs.Single().TargetDirectory);
+
+                wizard.Click("cb_Allusers");
+                string common = Path.Combine(System.Environment.GetEnvironmentVariable("PUBLIC"), "Cytador");
+                Assert.Equal(common, wizard.Setup.Groups[0].CustomDirs.Single().TargetDirectory);
+                Assert.Equal(common, ((TextBox)choice(wizard.Rows[3], "cstmDirTb_INSTALLDIR")).Text);
+                wizard.Click("btn_Next");
+                wizard.Click("btn_Next");
+                Assert.Equal(4, folder.Installed(true).Count);
+            }
+        }
+
+        [Fact]
+        public void NothingToDoLeavesOnlyFinish()
+        {
+            using (TestFolder folder = new TestFolder().With("Studio.msi", "Studio_64bit.msi", "Tools.msi"))
+            {
+                Microsoft.Deployment.WindowsInstaller.Installer.InstallProduct(Path.Combine(folder.Dir, "Studio_64bit.msi"), "");
+                Microsoft.Deployment.WindowsInstaller.Installer.InstallProduct(Path.Combine(folder.Dir, "Tools.msi"), "");
+                using (Wizard wizard = new Wizard(folder))
+                {
+                    toInstallPage(wizard);
+                    Assert.Contains("There is nothing to install. Click Finish to close the Setup.", wizard.Labels("pn_Install"));
+                    Assert.False(wizard.Get<Button>("btn_Next").Enabled);
+                    wizard.Click("btn_Cancel");
+                    Assert.True(wizard.Form.IsDisposed);
+                }
+            }
+        }
+
+        [Fact]
+        public void RightClicksWriteVerboseLogsAndSaveThemAsAZip()
+        {
+            using (TestFolder folder = sample())
+            using (Wizard wizard = new Wizard(folder))
+            {
+                toInstallPage(wizard);
+                wizard.RightClick("btn_Next");
+                Assert.Equal("pn_Finish", wizard.Page);
+                string logs = wizard.Setup.InstallLog.Directory;
+                Assert.Contains("ActionStart: Action", File.ReadAllText(Path.Combine(logs, "Tools_install.log")));
+                Wizard.Answer("Save");
+                wizard.RightClick("btn_Cancel");
+                string zip = Directory.GetFiles(System.Environment.CurrentDirectory, "Cytador Studio 5 setupLog.zip").Single();
+                using (System.IO.Compression.ZipArchive archive = System.IO.Compression.ZipFile.OpenRead(zip))
+                    Assert.Contains(archive.Entries, e => e.Name == "setupLog.txt");
+                File.Delete(zip);
+            }
+        }
+
+        [Fact]
+        public void CancelWhileInstallingAsksAndStopsTheSequence()
+        {
+            using (TestFolder folder = sample())
+            using (Wizard wizard = new Wizard(folder))
+            {
+                toInstallPage(wizard);
+                bool asked = false;
+                wizard.Setup.NextPackage += (package, group) =>
+                {
+                    if (asked)
+                        return;
+                    asked = true;
+                    Wizard.Answer("Yes");
+                    Wizard.Answer("OK");
+                    wizard.Click("btn_Cancel");
+                };
+                wizard.Click("btn_Next");
+                Assert.True(asked);
+                Assert.Empty(folder.Installed());
+            }
+        }
     }
 }
