@@ -289,7 +289,6 @@ namespace SetupBootstrapper
         private Dictionary<Bitmap, int> getBillboardBitmaps()
         {
             Dictionary<Bitmap, int> BBs = new Dictionary<Bitmap, int>();
-            int t = billboardT;
             List<String> temp = new List<String>();
             if (bitmapPath != null)
             {
@@ -309,6 +308,7 @@ namespace SetupBootstrapper
                         foreach (String file in files)
                         {
                             String filename = Path.GetFileNameWithoutExtension(file);
+                            int t = billboardT;
                             // A file name carries its own time after "bbt". For example,
                             // "slide2bbt12.png" splits into "slide2" and "12", so that slide gets
                             // 12. The time is read only when text follows "bbt".

@@ -359,6 +359,8 @@ namespace SetupBootstrapper
             {
                 group.SortMsiPackageLists();
             }            
+            // Sorted again now that the groups' discs have set their priorities.
+            groups.Sort();
             getParents();
             mainMsiPackage = getMainMsiPackage();
             title = getSetupTitle();

@@ -107,9 +107,12 @@ namespace Microsoft.Deployment.WindowsInstaller
             externalFilter = messageFilter;
         }
 
+        /// <summary>
+        /// Logs every message of the installs that follow to the file; InstallLogModes.None ends it.
+        /// </summary>
         public static void EnableLog(InstallLogModes logModes, string logFilePath)
         {
-            logFile = logFilePath;
+            logFile = logModes == InstallLogModes.None ? null : logFilePath;
         }
 
         public static Session OpenPackage(string packagePath, bool ignoreMachineState)

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using Microsoft.Deployment.WindowsInstaller;
 using Microsoft.Win32;
 
 namespace SetupBootstrapper.Tests
@@ -48,15 +49,22 @@ namespace SetupBootstrapper.Tests
             StubLog = Path.Combine(root, "stubs.log");
             Environment.SetEnvironmentVariable("STUB_LOG", StubLog);
             ClearProducts();
+            // Windows Installer's settings last as long as the process: none of an earlier test's.
+            Installer.SetExternalUI(null, InstallLogModes.None);
+            Installer.EnableLog(InstallLogModes.None, null);
         }
 
         /// <summary>
-        /// Copies packages of the sample folder (Studio.msi, Tools.msi, Studio.msp, ...) in.
+        /// Copies packages of the sample folder (Studio.msi, Tools.msi, Studio.msp, ...) in, to the
+        /// folder or to the sub-folder that a name gives.
         /// </summary>
         public TestFolder With(params string[] files)
         {
             foreach (string file in files)
-                System.IO.File.Copy(Path.Combine(sampleBuild, file), Path.Combine(Dir, file), true);
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(Dir, file)));
+                System.IO.File.Copy(Path.Combine(sampleBuild, Path.GetFileName(file)), Path.Combine(Dir, file), true);
+            }
             return this;
         }
 
@@ -64,6 +72,11 @@ namespace SetupBootstrapper.Tests
         {
             System.IO.File.WriteAllText(Path.Combine(Dir, "Setup.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<setup>" + body + "</setup>");
             return this;
+        }
+
+        public void Install(string file)
+        {
+            Installer.InstallProduct(Path.Combine(Dir, file), "");
         }
 
         public TestFolder File(string name, string content)

@@ -253,7 +253,7 @@ namespace SetupBootstrapper.Tests
         {
             using (TestFolder folder = sample())
             {
-                Microsoft.Deployment.WindowsInstaller.Installer.InstallProduct(Path.Combine(folder.Dir, "Studio_64bit.msi"), "");
+                folder.Install("Studio_64bit.msi");
                 using (Wizard wizard = new Wizard(folder))
                 {
                     toCustomizePage(wizard);
@@ -316,8 +316,8 @@ namespace SetupBootstrapper.Tests
         {
             using (TestFolder folder = new TestFolder().With("Studio.msi", "Studio_64bit.msi", "Tools.msi"))
             {
-                Microsoft.Deployment.WindowsInstaller.Installer.InstallProduct(Path.Combine(folder.Dir, "Studio_64bit.msi"), "");
-                Microsoft.Deployment.WindowsInstaller.Installer.InstallProduct(Path.Combine(folder.Dir, "Tools.msi"), "");
+                folder.Install("Studio_64bit.msi");
+                folder.Install("Tools.msi");
                 using (Wizard wizard = new Wizard(folder))
                 {
                     toInstallPage(wizard);
