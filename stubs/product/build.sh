@@ -2,7 +2,8 @@
 # Builds the sample installation folder into $1 from the sources beside this script: a main
 # product as a 32-bit and a 64-bit package, a group of two packages, an ungrouped package whose
 # target folder is offered (a ControlEvent row names its feature's folder), a patch for the
-# 64-bit main product, Setup.xml and the eLicenser installer stand-in.
+# 64-bit main product, Setup.xml and the eLicenser installer stand-in. Every package describes its
+# actions in an ActionText table.
 set -e
 src=$(cd "$(dirname "$0")" && pwd)
 mkdir -p "$1"
@@ -12,6 +13,7 @@ package() { # file name code version folder [wixl options]
     file=$1 name=$2 code=$3 version=$4 folder=$5
     shift 5
     wixl -o "$out/$file" -D Name="$name" -D Code="$code" -D Version="$version" -D Folder="$folder" -D ProgramFiles=ProgramFilesFolder "$@" package.wxs
+    msibuild "$out/$file" -i ActionText.idt
 }
 package Studio.msi "Cytador Studio" "{5D1A1E10-0000-4000-8000-000000000001}" 5.0.0 Studio
 package Studio_64bit.msi "Cytador Studio" "{5D1A1E10-0000-4000-8000-000000000002}" 5.0.0 Studio -a x64 -D ProgramFiles=ProgramFiles64Folder

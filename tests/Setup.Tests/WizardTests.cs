@@ -131,6 +131,7 @@ namespace SetupBootstrapper.Tests
                     toInstallPage(wizard);
                     Assert.Equal(new[] { "Packages to install:", "Studio", "Tools", "Studio Sounds" }, wizard.Labels("pn_Install").Skip(2));
                     wizard.Click("btn_Next");
+                    Assert.Contains(wizard.Get<Panel>("pn_Install").Controls.OfType<Label>(), l => l.Text == "Copying new files");
                     Assert.Equal("pn_Finish", wizard.Page);
                     List<string> states = wizard.Labels("pn_Finish");
                     Assert.Equal("done", states[states.IndexOf("Studio") + 1]);
