@@ -85,7 +85,7 @@ namespace SetupBootstrapper.Tests
             using (TestFolder folder = sample().File("ReadMe.pdf", "%PDF-1.4").Xml("<product file=\"Studio.msi\"><title>Studio 5</title></product><document file=\"ReadMe.pdf\" type=\"button\"/>"))
             {
                 new System.Drawing.Bitmap(12, 8).Save(Path.Combine(folder.Dir, "welcome.png"));
-                System.Environment.SetEnvironmentVariable("PATH", Path.Combine(TestFolder.Stubs, "bin") + ":" + System.Environment.GetEnvironmentVariable("PATH"));
+                System.Environment.SetEnvironmentVariable("PATH", Path.Combine(TestFolder.Stubs, "shell") + ":" + System.Environment.GetEnvironmentVariable("PATH"));
                 using (Wizard wizard = new Wizard(folder))
                 {
                     Assert.Equal("Cytador Studio 5 Setup", wizard.Form.Text);
