@@ -96,6 +96,19 @@ namespace SetupBootstrapper.Tests
         }
 
         /// <summary>
+        /// Gives a package of the sample (one component, "Files") that many files of that size.
+        /// </summary>
+        public TestFolder Files(string file, int count, int size)
+        {
+            string table = Path.Combine(Path.GetDirectoryName(Dir), "File.idt");
+            System.IO.File.WriteAllText(table, "File\tComponent_\tFileName\tFileSize\tVersion\tLanguage\tAttributes\tSequence\n"
+                + "s72\ts72\tl255\ti4\tS72\tS20\tI2\ti4\nFile\tFile\n"
+                + string.Concat(Enumerable.Range(1, count).Select(i => "F" + i + "\tFiles\tf" + i + ".txt\t" + size + "\t\t\t512\t" + i + "\n")));
+            run("msibuild", "\"" + Path.Combine(Dir, file) + "\" -i \"" + table + "\"", Dir, null);
+            return this;
+        }
+
+        /// <summary>
         /// Builds a package of the sample's package.wxs with wixl, under another name or version.
         /// </summary>
         public TestFolder Package(string file, string name, string code, string version)

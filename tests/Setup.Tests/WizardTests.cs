@@ -89,7 +89,7 @@ namespace SetupBootstrapper.Tests
                 using (Wizard wizard = new Wizard(folder))
                 {
                     Assert.Equal("Cytador Studio 5 Setup", wizard.Form.Text);
-                    Assert.Equal("Welcome to the Setup of Cytador Studio 5.", wizard.Get<Label>("lb_Welcome").Text);
+                    Assert.Equal("Welcome to the Cytador Studio 5 Setup program.", wizard.Get<Label>("lb_Welcome").Text);
                     Assert.Equal(6, wizard.Get<ProgressBar>("pb_Initialize").Value);
                     Assert.Equal(new System.Drawing.Size(12, 8), wizard.Get<PictureBox>("pb_Welcome").Image.Size);
                     LinkLabel document = wizard.Get<LinkLabel>("ll_openDoc");
@@ -370,6 +370,23 @@ namespace SetupBootstrapper.Tests
                 wizard.Click("btn_Next");
                 Assert.True(asked);
                 Assert.Empty(folder.Installed());
+            }
+        }
+    
+        [Fact]
+        public void ATypedFolderIsRefusedWhenItsDriveHasNoRoom()
+        {
+            // The package says its files take 2 TB.
+            using (TestFolder folder = sample().Files("Tools.msi", 1000, int.MaxValue))
+            using (Wizard wizard = new Wizard(folder))
+            {
+                toCustomizePage(wizard);
+                TextBox tools = (TextBox)choice(wizard.Rows[1], "cstmDirTb_INSTALLDIR");
+                CustomDir dir = wizard.Setup.UngroupedMsiPackages.CustomDirs.Single();
+                tools.Text = Path.Combine(folder.Home, "Tools");
+                Wizard.Answer("OK");
+                Wizard.Raise(tools, "OnLeave", System.EventArgs.Empty);
+                Assert.Equal(dir.DefaultTargetDirectory, dir.TargetDirectory);
             }
         }
     }
