@@ -379,7 +379,6 @@ namespace Microsoft.Deployment.WindowsInstaller
 
         internal long Cost(string feature, bool includeParents, bool includeChildren)
         {
-            Table features = db.GetTable("Feature");
             long cost = 0;
             if (db.Tables.Contains("FeatureComponents"))
             {
