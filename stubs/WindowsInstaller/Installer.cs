@@ -133,12 +133,12 @@ namespace Microsoft.Deployment.WindowsInstaller
             {
                 runSequence(db);
                 RegistryKey hive = properties.ContainsKey("ALLUSERS") && properties["ALLUSERS"] == "1" ? Registry.LocalMachine : Registry.CurrentUser;
-                string code = (string)db.ExecuteScalar("SELECT `Value` FROM `Property` WHERE `Property` = ?", new Record("ProductCode"));
+                string code = Products.Property(db, "ProductCode");
                 using (RegistryKey product = hive.CreateSubKey(Products.KeyPath(code)))
                 {
                     product.SetValue("ProductCode", code);
-                    product.SetValue("ProductName", db.ExecuteScalar("SELECT `Value` FROM `Property` WHERE `Property` = ?", new Record("ProductName")));
-                    product.SetValue("Version", Products.Version(db));
+                    product.SetValue("ProductName", Products.Property(db, "ProductName"));
+                    product.SetValue("Version", Products.Property(db, "ProductVersion"));
                     product.SetValue("InstallLocation", properties.ContainsKey("INSTALLDIR") ? properties["INSTALLDIR"] : "");
                     using (RegistryKey sourceList = product.CreateSubKey("SourceList"))
                     {
@@ -156,8 +156,8 @@ namespace Microsoft.Deployment.WindowsInstaller
         {
             RegistryKey hive = Products.Hive(productCode);
             string package;
-            using (RegistryKey sourceList = hive.OpenSubKey(Products.KeyPath(productCode) + "\\SourceList"))
-                package = Path.Combine((string)sourceList.GetValue("LastUsedSource"), (string)sourceList.GetValue("PackageName"));
+            using (RegistryKey product = hive.OpenSubKey(Products.KeyPath(productCode)))
+                package = Products.Source(product);
             if (File.Exists(package))
             {
                 using (Database db = new Database(package, DatabaseOpenMode.ReadOnly))
@@ -174,15 +174,13 @@ namespace Microsoft.Deployment.WindowsInstaller
             RegistryKey hive = Products.Hive(productCode);
             using (RegistryKey product = hive.OpenSubKey(Products.KeyPath(productCode), true))
             {
-                string package;
-                using (RegistryKey sourceList = product.OpenSubKey("SourceList"))
-                    package = Path.Combine((string)sourceList.GetValue("LastUsedSource"), (string)sourceList.GetValue("PackageName"));
+                string package = Products.Source(product);
                 if (!File.Exists(package))
                     throw new InstallerException(1612, "The installation source for this product is not available: " + package);
                 using (Database db = new Database(package, DatabaseOpenMode.ReadOnly))
                 {
                     runSequence(db);
-                    product.SetValue("Version", Products.Version(db));
+                    product.SetValue("Version", Products.Property(db, "ProductVersion"));
                 }
             }
         }
@@ -299,9 +297,18 @@ namespace Microsoft.Deployment.WindowsInstaller
             throw new InstallerException(1605, "This action is only valid for products that are currently installed: " + productCode);
         }
 
-        internal static string Version(Database db)
+        internal static string Property(Database db, string name)
         {
-            return (string)db.ExecuteScalar("SELECT `Value` FROM `Property` WHERE `Property` = ?", new Record("ProductVersion"));
+            return (string)db.ExecuteScalar("SELECT `Value` FROM `Property` WHERE `Property` = ?", new Record(name));
+        }
+
+        /// <summary>
+        /// The package at the product's recorded source.
+        /// </summary>
+        internal static string Source(RegistryKey product)
+        {
+            using (RegistryKey sourceList = product.OpenSubKey("SourceList"))
+                return Path.Combine((string)sourceList.GetValue("LastUsedSource"), (string)sourceList.GetValue("PackageName"));
         }
     }
 
