@@ -244,14 +244,18 @@ namespace Microsoft.Deployment.WindowsInstaller
         }
 
         /// <summary>
-        /// Writes the message to the log that EnableLog named, then hands it to the external UI
-        /// handler if its filter holds the message type's bit; with the full internal UI there are
-        /// no messages to hand on.
+        /// Writes the message to the log that EnableLog named, lets the calling thread's windows
+        /// handle their pending messages (as the service's call does, so that a wizard takes
+        /// clicks and repaints while it waits; a silent run has no window), then hands the message
+        /// to the external UI handler if its filter holds the message type's bit; with the full
+        /// internal UI there are no messages to hand on.
         /// </summary>
         private static void sendMessage(InstallMessage type, string message)
         {
             if (logFile != null)
                 File.AppendAllText(logFile, type + ": " + message + Environment.NewLine);
+            if (System.Windows.Forms.Application.OpenForms.Count > 0)
+                System.Windows.Forms.Application.DoEvents();
             int bit = 1 << ((int)type >> 24);
             if (externalUI != null && internalUI != InstallUIOptions.Full && ((int)externalFilter & bit) != 0)
             {

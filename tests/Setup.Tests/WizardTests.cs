@@ -126,12 +126,16 @@ namespace SetupBootstrapper.Tests
             using (TestFolder folder = sample().Xml(sampleXml + "<guidedactivation default=\"checked\" activated=\"true\"/>"))
             {
                 Copy(Path.Combine(TestFolder.Stubs, "ProgramFilesX86"), folder.ProgramFilesX86);
+                Directory.CreateDirectory(Path.Combine(folder.Dir, "bb"));
+                new System.Drawing.Bitmap(12, 8).Save(Path.Combine(folder.Dir, "bb", "slide1bbt1.png"));
                 using (Wizard wizard = new Wizard(folder))
                 {
                     toInstallPage(wizard);
                     Assert.Equal(new[] { "Packages to install:", "Studio", "Tools", "Studio Sounds" }, wizard.Labels("pn_Install").Skip(2));
                     wizard.Click("btn_Next");
                     Assert.Contains(wizard.Get<Panel>("pn_Install").Controls.OfType<Label>(), l => l.Text == "Copying new files");
+                    // Only the billboard timer, which runs while the install does, shows a slide.
+                    Assert.Contains(wizard.Get<PictureBox>("pb_Install").Image, wizard.Setup.Config.Billboards.Keys);
                     Assert.Equal("pn_Finish", wizard.Page);
                     List<string> states = wizard.Labels("pn_Finish");
                     Assert.Equal("done", states[states.IndexOf("Studio") + 1]);
@@ -357,18 +361,13 @@ namespace SetupBootstrapper.Tests
             using (Wizard wizard = new Wizard(folder))
             {
                 toInstallPage(wizard);
-                bool asked = false;
-                wizard.Setup.NextPackage += (package, group) =>
-                {
-                    if (asked)
-                        return;
-                    asked = true;
-                    Wizard.Answer("Yes");
-                    Wizard.Answer("OK");
-                    wizard.Click("btn_Cancel");
-                };
+                // The click waits in the window's queue, as a user's does, until the window
+                // handles its messages while a package installs.
+                Wizard.Answer("Yes");
+                Wizard.Answer("OK");
+                wizard.Form.BeginInvoke((System.Action)(() => wizard.Click("btn_Cancel")));
                 wizard.Click("btn_Next");
-                Assert.True(asked);
+                Assert.True(wizard.Form.IsDisposed);
                 Assert.Empty(folder.Installed());
             }
         }
