@@ -722,7 +722,8 @@ namespace SetupBootstrapper
             // The dialog text names the space the folder's content needs so the user can pick a
             // drive with room.
             folderBrowser.Description = string.Format(rm.GetString("browser_text"), toFuzzyByteString(customDir.GetCost()));
-            if (customDir.TargetDirectory.Contains(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu)))
+            // A system without a start menu folder has no start menu to root the dialog in.
+            if (Environment.GetFolderPath(Environment.SpecialFolder.StartMenu) != "" && customDir.TargetDirectory.Contains(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu)))
             {
                 folderBrowser.RootFolder = Environment.SpecialFolder.StartMenu;
             }

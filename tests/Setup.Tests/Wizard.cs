@@ -97,9 +97,10 @@ namespace SetupBootstrapper.Tests
         }
 
         /// <summary>
-        /// Clicks the button with this text on the next dialog that opens, when it opens.
+        /// Clicks the button with this text on the next dialog that opens, when it opens, after
+        /// the choice made in it, if any.
         /// </summary>
-        public static void Answer(string button)
+        public static void Answer(string button, Action<Form> choice = null)
         {
             Timer timer = new Timer { Interval = 50 };
             timer.Tick += (s, e) =>
@@ -110,6 +111,8 @@ namespace SetupBootstrapper.Tests
                     if (target != null)
                     {
                         timer.Dispose();
+                        if (choice != null)
+                            choice(dialog);
                         target.PerformClick();
                     }
                 }

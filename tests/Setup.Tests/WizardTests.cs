@@ -373,6 +373,24 @@ namespace SetupBootstrapper.Tests
         }
     
         [Fact]
+        public void TheBrowseButtonMakesTheChosenFolderTheTarget()
+        {
+            using (TestFolder folder = sample())
+            using (Wizard wizard = new Wizard(folder))
+            {
+                toCustomizePage(wizard);
+                CustomDir dir = wizard.Setup.UngroupedMsiPackages.CustomDirs.Single();
+                Wizard.Answer("OK", dialog =>
+                {
+                    TreeView folders = dialog.Controls.OfType<TreeView>().Single();
+                    folders.SelectedNode = folders.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "Personal");
+                });
+                Wizard.Raise(choice(wizard.Rows[1], "cstmDirBtn_INSTALLDIR"), "OnClick", System.EventArgs.Empty);
+                Assert.Equal(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), dir.TargetDirectory);
+            }
+        }
+
+        [Fact]
         public void ATypedFolderIsRefusedWhenItsDriveHasNoRoom()
         {
             // The package says its files take 2 TB.
