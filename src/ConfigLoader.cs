@@ -343,12 +343,12 @@ namespace SetupBootstrapper
         }
 
         /// <summary>
-        /// Accepts an optional sign, digits and an optional decimal part, such as "7", "-3" or
-        /// "1.5".
+        /// Accepts an optional sign and digits, such as "7" or "-3": whole numbers, which the
+        /// callers' Convert.ToInt32 reads.
         /// </summary>
         private bool IsNumber(String text)
         {
-            Regex regex = new Regex(@"^[-+]?[0-9]*\.?[0-9]+$");
+            Regex regex = new Regex(@"^[-+]?[0-9]+$");
             return regex.IsMatch(text);
         }
 
@@ -504,7 +504,13 @@ namespace SetupBootstrapper
                                     }
                                     if (reader.Name == "Disk" && IsNumber(reader.Value))
                                     {
-                                        tempGroup.Media = this.Media[Convert.ToInt32(reader.Value) - 1];
+                                        // As for a package, a disc outside the Media list is
+                                        // ignored.
+                                        int diskNumber = Convert.ToInt32(reader.Value) - 1;
+                                        if (diskNumber >= 0 && this.Media.Count > diskNumber)
+                                        {
+                                            tempGroup.Media = this.Media[diskNumber];
+                                        }
                                     }
                                     if (reader.Name == "parent")
                                     {
@@ -735,6 +741,7 @@ namespace SetupBootstrapper
                         break;
                 }
             }
+            reader.Close();
         }
 
         /// <summary>

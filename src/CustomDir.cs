@@ -146,7 +146,11 @@ namespace SetupBootstrapper
                 // USERPROFILE first would turn it into a path that no longer matches
                 // ApplicationData.
                 targetDirectory = targetDirectory.Replace(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
-                targetDirectory = targetDirectory.Replace(Environment.GetEnvironmentVariable("USERPROFILE"), Environment.GetEnvironmentVariable("PUBLIC"));
+                // Without PUBLIC (older Windows) there is no public profile to move to.
+                if (Environment.GetEnvironmentVariable("PUBLIC") != null)
+                {
+                    targetDirectory = targetDirectory.Replace(Environment.GetEnvironmentVariable("USERPROFILE"), Environment.GetEnvironmentVariable("PUBLIC"));
+                }
             }
             else
             {

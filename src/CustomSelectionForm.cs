@@ -741,18 +741,26 @@ namespace SetupBootstrapper
 
         /// <summary>
         /// Free space must be strictly greater than the cost; on failure the message shows the
-        /// shortfall, free space minus cost made positive.
+        /// shortfall, free space minus cost made positive. A path without a drive to measure
+        /// (empty, a missing drive, a network share) is refused.
         /// </summary>
         private bool checkDiskSpace(string path)
         {
-            DriveInfo drive = new DriveInfo(path);
-            // DriveInfo takes the drive root from the path, so any folder on a drive tests that
-            // whole drive.
-            if (drive.TotalFreeSpace > customDir.GetCost())
-                return true;
-            else
+            try
             {
-                MessageBox.Show(string.Format(rm.GetString("outOfDiskspaceText"), toFuzzyByteString((drive.TotalFreeSpace - customDir.GetCost()) * -1)));
+                DriveInfo drive = new DriveInfo(path);
+                // DriveInfo takes the drive root from the path, so any folder on a drive tests
+                // that whole drive.
+                if (drive.TotalFreeSpace > customDir.GetCost())
+                    return true;
+                else
+                {
+                    MessageBox.Show(string.Format(rm.GetString("outOfDiskspaceText"), toFuzzyByteString((drive.TotalFreeSpace - customDir.GetCost()) * -1)));
+                    return false;
+                }
+            }
+            catch (Exception)
+            {
                 return false;
             }
         }

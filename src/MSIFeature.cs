@@ -282,8 +282,8 @@ namespace SetupBootstrapper
             string currentDir = dir;
 
             dirs.Add(currentDir);
-            // Relies on the root row having an empty parent or on the lookup failing to "", so a
-            // cycle in the Directory table would never end.
+            // Relies on the root row having an empty parent (or itself as parent) or on the
+            // lookup failing to "", so a longer cycle in the Directory table would never end.
             while (currentDir != "")
             {
                 currentDir = getParentDirectory(currentDir);
@@ -316,6 +316,9 @@ namespace SetupBootstrapper
                 try
                 {
                     parent = (string)db.ExecuteScalar(@"SELECT `Directory_Parent` FROM `Directory` WHERE `Directory` = ?", new Record(dir));
+                    // A root row may name itself as its parent.
+                    if (parent == dir)
+                        parent = "";
                 }
                 catch (Exception)
                 {

@@ -228,7 +228,7 @@ namespace SetupBootstrapper
         /// </summary>
         public bool addPackage(MSIPackage package)
         {
-            if (msiPackages.Contains(package) || x86MsiPackages.Contains(package))
+            if (msiPackages.Contains(package) || x86MsiPackages.Contains(package) || x64MsiPackages.Contains(package))
             {
                 return true;
             }
@@ -384,14 +384,16 @@ namespace SetupBootstrapper
             {
                 package.SetRequest(request);
             }
+            // The space needed follows the new requests.
+            necessaryDiskSpace = getDiskSpace();
         }
 
 
         bool ICustomizable.RunInstallation(bool alluser, bool log)
         {
             bool success = true;
-            // Sets the group to failure on any failed package, but a later package can reset it to
-            // inProgress; the return value keeps the failure.
+            // Sets the group to failure on any failed package, which a later package leaves as
+            // it is; the return value keeps the failure too.
             foreach (ICustomizable package in Packages(selectedPlatform))
              {
                  if (package.Request == Request.install ||
@@ -399,7 +401,8 @@ namespace SetupBootstrapper
                  package.Request == Request.uninstall ||
                  package.Request == Request.update)
                  {
-                     request = Request.inProgress;
+                     if (success)
+                         request = Request.inProgress;
                      // Raises the event with no null check, so a handler must be attached before
                      // installation runs.
                      NextPackage((MSIPackage)package,this);
@@ -421,9 +424,10 @@ namespace SetupBootstrapper
         {
             get { return cancel; }
             set { 
-                // Cancel always ends up true and reaches only the shared packages.
+                // Cancel always ends up true and reaches the packages of the selected platform and
+                // the shared ones.
                 cancel = true;
-                foreach (MSIPackage package in msiPackages)
+                foreach (MSIPackage package in Packages(selectedPlatform))
                 {
                     package.Cancel = cancel;
                 }

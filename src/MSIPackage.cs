@@ -154,7 +154,7 @@ namespace SetupBootstrapper
                 {
                     //workaround for vSTsOUND 2012 Soundbank path, because only Program Files Folder was asked for which causes to an error
                     if ((cDir.TargetDirectory.Contains(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)) || cDir.TargetDirectory.Contains(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData))))
-                        options2 = "ADDLOCAL=ALL, REMOVE=SFA_Shortcuts ";
+                        options2 = "ADDLOCAL=ALL REMOVE=SFA_Shortcuts ";
                 }
 
             }
@@ -162,7 +162,7 @@ namespace SetupBootstrapper
             // For an upgrade, the folder the product was installed in is passed as INSTALLDIR, so
             // the new version lands in the same place.
             if (upgrade && !string.IsNullOrEmpty(installedLocation))  // special patch for vst banks
-                options += "INSTALLDIR =\"" + installedLocation + "\" ";
+                options += "INSTALLDIR=\"" + installedLocation + "\" ";
 
             installOptions = options;
             installOptions += appSearch;
@@ -254,13 +254,14 @@ namespace SetupBootstrapper
             // list stays empty, so no custom folders are offered.
             if (installState == State.Absent)
             {
+                Session s = null;
                 try
                 {
                     // A silent internal UI keeps the costing actions from showing installer
                     // dialogs. The setting is global to the Installer, so later calls must set the
                     // UI they need again.
                     Installer.SetInternalUI(InstallUIOptions.Silent);
-                    Session s = Installer.OpenPackage(file, false);
+                    s = Installer.OpenPackage(file, false);
                     // These actions run in this order so feature costs are computed before GetCost
                     // is read. If one is skipped, GetCost can return zero or throw.
                     s.DoAction("CostInitialize");
@@ -284,7 +285,7 @@ namespace SetupBootstrapper
                     }
                     s.Close();
                 }
-                catch (InstallerException) { }
+                catch (InstallerException) { if (s != null) s.Close(); }
             }
 
             List<CustomDir> customDirs = new List<CustomDir>();
@@ -346,6 +347,8 @@ namespace SetupBootstrapper
                             else
                                 dirName = "";
                         }
+                        else
+                            dirName = "";
                     }
                 }
                 catch (Exception) { dirName = ""; }
@@ -386,10 +389,11 @@ namespace SetupBootstrapper
             long dSpace = 0;
             if (installState == State.Absent)
             {
+                Session s = null;
                 try
                 {
                     Installer.SetInternalUI(InstallUIOptions.Silent);
-                    Session s = Installer.OpenPackage(file, false);
+                    s = Installer.OpenPackage(file, false);
                     s.DoAction("CostInitialize");
                     s.DoAction("FileCost");
                     s.DoAction("CostFinalize");
@@ -402,7 +406,7 @@ namespace SetupBootstrapper
                     }
                     s.Close();
                 }
-                catch (InstallerException) { }
+                catch (InstallerException) { if (s != null) s.Close(); }
             }
             return dSpace;
         }

@@ -44,11 +44,12 @@ namespace SetupBootstrapper
                 // Starting at 7 makes the first miss prompt right away; after that the user is
                 // prompted again about every 7 one-second waits.
                 int counter = 7;
-                string driveLabel = drive.VolumeLabel;
+                // A drive with no disc in it is not ready and has no label to read.
+                string driveLabel = drive.IsReady ? drive.VolumeLabel : "";
                 while (driveLabel != volumeLabel)
                 {
                     DriveInfo searchedDrive = searchVolumLabel(volumeLabel);
-                    if (searchedDrive == null || driveLabel == "")
+                    if (searchedDrive == null || driveLabel == null)
                     {
                         if (counter >= 7)
                         {
@@ -61,6 +62,8 @@ namespace SetupBootstrapper
                         }
                         Thread.Sleep(1000);
                         counter++;
+                        // The next round searches the drives again.
+                        driveLabel = "";
                     }
                     else
                     {
@@ -73,9 +76,9 @@ namespace SetupBootstrapper
                         {
                             return file;
                         }
-                        // The label matched but the file is missing, so clearing it keeps the loop
-                        // going and sends the next round down the waiting path.
-                        driveLabel = "";
+                        // The label matched but the file is missing, so null keeps the loop going
+                        // and sends the next round down the waiting path.
+                        driveLabel = null;
                     }
                 }
             }

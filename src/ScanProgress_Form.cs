@@ -8,11 +8,12 @@ namespace SetupBootstrapper
     {
         public ScanProgress_Form(Setup setup, string text, Point pos)
         {
-            // StartPosition is Manual, so this Location is what places the form: centred
-            // horizontally on pos and raised by a quarter of its height.
-            this.Location = new Point(pos.X - this.Width / 2, pos.Y - this.Height / 4);
-            
             InitializeComponent();
+
+            // StartPosition is Manual, so this Location is what places the form: centred
+            // horizontally on pos and raised by a quarter of its height, once InitializeComponent
+            // has given the form its size.
+            this.Location = new Point(pos.X - this.Width / 2, pos.Y - this.Height / 4);
 
             setup.MsiScanStatusUpdate += new msiScanStatus(setup_MsiScanStatusUpdate);
 

@@ -84,8 +84,9 @@ namespace SetupBootstrapper
             // One pixel less in each direction keeps the right and bottom edge of the border
             // inside the panel.
             Rectangle rect = new Rectangle(0, 0, selectionPanel.Width - 1, selectionPanel.Height - 1);
-            Brush brush = new LinearGradientBrush(rect, Color.White, SystemColors.GradientActiveCaption, 90f, true);
-            drawRoundRect(e.Graphics, new Pen(SystemColors.ActiveCaption), brush, rect, 3);
+            using (Brush brush = new LinearGradientBrush(rect, Color.White, SystemColors.GradientActiveCaption, 90f, true))
+            using (Pen pen = new Pen(SystemColors.ActiveCaption))
+                drawRoundRect(e.Graphics, pen, brush, rect, 3);
 
         }
 

@@ -712,6 +712,7 @@ namespace SetupBootstrapper
                     {
 
                     }
+                    elcInstaller.Dispose();
 
                 }
             }

@@ -1251,8 +1251,9 @@ namespace SetupBootstrapper
             {
                 // The + 2 skips the separator, since both values messageSplit can take are two
                 // characters long. messageSplit is set only as a side effect of reading
-                // langSuffix.
-                message = message.Substring(message.LastIndexOf(this.messageSplit) + 2);
+                // langSuffix. A message without the separator is shown whole.
+                if (message.Contains(this.messageSplit))
+                    message = message.Substring(message.LastIndexOf(this.messageSplit) + 2);
                 message = message.Replace('>', ' ');
                 if (message != "")
                 {
@@ -1562,6 +1563,9 @@ namespace SetupBootstrapper
         /// </summary>
         private void selectNextCustomSelection(bool back)
         {
+            // With no rows there is nothing to select.
+            if (this.customSelections.Count == 0)
+                return;
             int selectedIndex = 0;
             foreach (CustomSelectionForm form in this.customSelections)
             {
@@ -1823,13 +1827,14 @@ namespace SetupBootstrapper
 
                     // The activation box is offered only when activation is configured with a
                     // program path. It is prechecked only when the first ungrouped package for the
-                    // platform ended done with an unchanged install state. This expects that
-                    // package list to be non-empty.
+                    // platform ended done with an unchanged install state, so never when there is
+                    // no ungrouped package.
                     if (this.setup.Config.Guidedactivation && this.setup.Config.Elc != string.Empty)
                     {
                         this.cb_guidedActivation.Show();
 
                         if (this.setup.Config.GaActivated &&
+                            this.setup.UngroupedMsiPackages.Packages(this.setup.SelectedPlatform).Count > 0 &&
                             this.setup.UngroupedMsiPackages.Packages(this.setup.SelectedPlatform)[0].Request == Request.done &&
                             this.setup.UngroupedMsiPackages.Packages(this.setup.SelectedPlatform)[0].Installstate == State.Same)
                         {

@@ -460,8 +460,8 @@ namespace SetupBootstrapper
             {
                 case InstallMessage.User:
                     // The casts rely on Windows Installer and WinForms enums sharing the Win32
-                    // MessageBox values. Other results such as Yes or No fall through to the
-                    // cancel check below.
+                    // MessageBox values. Other results such as Yes, No or Retry go back as the
+                    // same value.
                     DialogResult res = MessageBox.Show(message, Name, (MessageBoxButtons)buttons, (MessageBoxIcon)icon, (MessageBoxDefaultButton)defaultButton);
                     if (res == DialogResult.Cancel)
                     {
@@ -475,7 +475,7 @@ namespace SetupBootstrapper
                     {
                         return MessageResult.Ignore;
                     }
-                    break;
+                    return (MessageResult)res;
                 case InstallMessage.ActionStart:
                     NewMsiMessage(message);
                     break;

@@ -122,12 +122,16 @@ namespace Microsoft.Deployment.WindowsInstaller
 
         /// <summary>
         /// Installs the package: runs its InstallExecuteSequence, then records the product with the
-        /// INSTALLDIR and ALLUSERS of the command line (PROPERTY="value" pairs).
+        /// INSTALLDIR and ALLUSERS of the command line (PROPERTY="value" pairs, with no space
+        /// around '='; anything else is error 1639).
         /// </summary>
         public static void InstallProduct(string packagePath, string commandLine)
         {
             Dictionary<string, string> properties = new Dictionary<string, string>();
-            foreach (Match m in Regex.Matches(commandLine ?? "", "(\\w+)\\s*=\\s*(?:\"([^\"]*)\"|(\\S*))"))
+            string pair = "(\\w+)=(?:\"([^\"]*)\"|(\\S*))";
+            if (Regex.Replace(commandLine ?? "", pair, "").Trim() != "")
+                throw new InstallerException(1639, "Invalid command line argument: " + commandLine);
+            foreach (Match m in Regex.Matches(commandLine ?? "", pair))
                 properties[m.Groups[1].Value] = m.Groups[2].Success ? m.Groups[2].Value : m.Groups[3].Value;
             using (Database db = new Database(packagePath, DatabaseOpenMode.ReadOnly))
             {

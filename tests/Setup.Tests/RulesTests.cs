@@ -174,18 +174,48 @@ namespace SetupBootstrapper.Tests
         }
 
         [Fact]
+        public void AnUpgradePackageReplacesTheProductInItsFolder()
+        {
+            using (TestFolder folder = new TestFolder().With("Tools.msi"))
+            {
+                Assert.True(scan(folder).RunInstallationSequence(false));
+                string location = new ProductInstallation(toolsCode).InstallLocation;
+                folder.Package("Tools.msi", "Cytador Tools", toolsCode, "2.2.0").Xml("<msiPackage file=\"Tools.msi\" default=\"upgrade\"/>");
+                Assert.True(scan(folder).RunInstallationSequence(false));
+                Assert.Equal(new System.Version(2, 2, 0), new ProductInstallation(toolsCode).ProductVersion);
+                Assert.Equal(location, new ProductInstallation(toolsCode).InstallLocation);
+            }
+        }
+
+        [Fact]
+        public void OnlyFoldersThatADialogSetsAreOfferedUpToTheirRoot()
+        {
+            // The root folder names itself as its parent, as a package may; a feature in the
+            // program menu folder is not offered.
+            using (TestFolder folder = new TestFolder().With("Tools.msi").Query("Tools.msi",
+                "UPDATE Directory SET Directory_Parent = 'TARGETDIR' WHERE Directory = 'TARGETDIR'",
+                "INSERT INTO Directory (Directory, Directory_Parent, DefaultDir) VALUES ('PROGRAMMENUDIR', 'TARGETDIR', 'Menu')",
+                "INSERT INTO Feature (Feature, Title, Display, Level, Directory_, Attributes) VALUES ('Menu', 'Menu', 2, 1, 'PROGRAMMENUDIR', 0)"))
+            {
+                System.Threading.Tasks.Task<Setup> scanning = System.Threading.Tasks.Task.Run(() => scan(folder));
+                Assert.True(scanning.Wait(30000), "the scan ends");
+                Assert.Equal(new[] { "INSTALLDIR" }, package(scanning.Result, "Tools.msi").CustomDirs.Select(d => d.Pathname));
+            }
+        }
+
+        [Fact]
         public void SetupXmlIsReadWhole()
         {
             using (TestFolder folder = new TestFolder().File("Driver/eLicenserControlSetup.exe", "").File("ReadMe.pdf", "").File("Manual.pdf", "")
                 .Xml("<product file=\"Studio.msi\"><title>Studio 5</title></product><Media Disk=\"2\" Volume=\"DISC2\"/><Media Disk=\"1\" Volume=\"DISC1\"/>"
                     + "<group name=\"Sounds\" default=\"disabled\" Disk=\"2\" parent=\"Studio.msi\"><title>Studio Sounds</title><sharedDir dir=\"SOUNDDIR\"/>"
-                    + "<msiPackage file=\"SoundsCore.msi\"/></group>"
+                    + "<msiPackage file=\"SoundsCore.msi\"/></group><group name=\"Far\" Disk=\"3\"><msiPackage file=\"Far.msi\"/></group>"
                     + "<msiPackage file=\"Tools.msi\" ui=\"full\" default=\"hidden\" parent=\"Studio.msi\" Disk=\"1\"/>"
                     + "<msiPackage file=\"Old.msi\" default=\"upgrade\"/><msiPackage file=\"Extra.msi\" default=\"disabled\"/>"
                     + "<sharedDir dir=\"INSTALLDIR\"/><platform default=\"x86\"/><include><path msi=\"/Extras/Packages\"/></include>"
                     + "<exclude><path msp=\"Old\"/></exclude><path graphics=\"/Art\" elc=\"Driver/eLicenserControlSetup.exe\"/>"
                     + "<document file=\"ReadMe.pdf\" type=\"button\"/><document file=\"Manual.pdf\" type=\"checkbox\" default=\"checked\"/>"
-                    + "<billboard t=\"3\"/><guidedactivation default=\"checked\" activated=\"true\"/>"))
+                    + "<billboard t=\"3\"/><billboard t=\"1.5\"/><guidedactivation default=\"checked\" activated=\"true\"/>"))
             {
                 Directory.CreateDirectory(Path.Combine(folder.Dir, "Art/bb"));
                 new System.Drawing.Bitmap(4, 4).Save(Path.Combine(folder.Dir, "Art/welcome.png"));
@@ -197,11 +227,12 @@ namespace SetupBootstrapper.Tests
                 Assert.Equal("Cytador Studio 5", config.SetupTitle);
                 Assert.Equal(new[] { 1, 2 }, config.Media.Select(m => m.Number));
                 Assert.Equal(new[] { "Tools.msi" }, config.Media[0].Files);
-                MSIGroup sounds = config.Groups.Single();
+                MSIGroup sounds = config.Groups[0];
                 Assert.Equal("Sounds", sounds.Name);
                 Assert.Equal("Studio Sounds", sounds.Title);
                 Assert.Equal("SOUNDDIR", sounds.SharedDir);
                 Assert.Equal(2, sounds.Media.Number);
+                Assert.Null(config.Groups[1].Media);
                 Assert.Equal(new[] { "Sounds", "Extra.msi" }, config.Disabled);
                 Assert.Equal(new Dictionary<string, string> { { "Sounds", "Studio.msi" }, { "Tools.msi", "Studio.msi" } }, config.Parents);
                 Assert.Equal(new[] { "Tools.msi" }, config.FullUiList);

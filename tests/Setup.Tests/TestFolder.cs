@@ -96,6 +96,15 @@ namespace SetupBootstrapper.Tests
         }
 
         /// <summary>
+        /// Changes a package's tables with SQL queries, as msibuild runs them.
+        /// </summary>
+        public TestFolder Query(string file, params string[] queries)
+        {
+            run("msibuild", "\"" + Path.Combine(Dir, file) + "\"" + string.Concat(queries.Select(q => " -q \"" + q + "\"")), Dir, null);
+            return this;
+        }
+
+        /// <summary>
         /// Gives a package of the sample (one component, "Files") that many files of that size.
         /// </summary>
         public TestFolder Files(string file, int count, int size)

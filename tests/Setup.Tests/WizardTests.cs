@@ -150,6 +150,24 @@ namespace SetupBootstrapper.Tests
             }
         }
 
+        [Fact]
+        public void AGroupOnlySetupFinishesWithTheActivationBoxOffered()
+        {
+            using (TestFolder folder = new TestFolder().With("SoundsCore.msi", "SoundsExtra.msi")
+                .Xml("<group name=\"Sounds\"><msiPackage file=\"SoundsCore.msi\"/><msiPackage file=\"SoundsExtra.msi\"/></group><guidedactivation default=\"checked\" activated=\"true\"/>"))
+            {
+                Copy(Path.Combine(TestFolder.Stubs, "ProgramFilesX86"), folder.ProgramFilesX86);
+                using (Wizard wizard = new Wizard(folder))
+                {
+                    toInstallPage(wizard);
+                    wizard.Click("btn_Next");
+                    Assert.Equal("pn_Finish", wizard.Page);
+                    Assert.True(wizard.Get<CheckBox>("cb_guidedActivation").Visible);
+                    Assert.Equal(2, folder.Installed().Count);
+                }
+            }
+        }
+
         static void Copy(string from, string to)
         {
             foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
@@ -310,6 +328,11 @@ namespace SetupBootstrapper.Tests
                 string common = Path.Combine(System.Environment.GetEnvironmentVariable("PUBLIC"), "Cytador");
                 Assert.Equal(common, wizard.Setup.Groups[0].CustomDirs.Single().TargetDirectory);
                 Assert.Equal(common, ((TextBox)choice(wizard.Rows[3], "cstmDirTb_INSTALLDIR")).Text);
+                // Without PUBLIC (older Windows) a user's folder stays where it is.
+                wizard.Click("cb_Allusers");
+                System.Environment.SetEnvironmentVariable("PUBLIC", null);
+                wizard.Click("cb_Allusers");
+                Assert.Equal(chosen, wizard.Setup.Groups[0].CustomDirs.Single().TargetDirectory);
                 wizard.Click("btn_Next");
                 wizard.Click("btn_Next");
                 Assert.Equal(4, folder.Installed(true).Count);
@@ -357,7 +380,8 @@ namespace SetupBootstrapper.Tests
         [Fact]
         public void CancelWhileInstallingAsksAndStopsTheSequence()
         {
-            using (TestFolder folder = sample())
+            // A group holds the 32/64-bit pair.
+            using (TestFolder folder = sample().Xml(sampleXml + "<group name=\"Main\"><msiPackage file=\"Studio.msi\"/></group>"))
             using (Wizard wizard = new Wizard(folder))
             {
                 toInstallPage(wizard);
@@ -402,6 +426,10 @@ namespace SetupBootstrapper.Tests
                 CustomDir dir = wizard.Setup.UngroupedMsiPackages.CustomDirs.Single();
                 tools.Text = Path.Combine(folder.Home, "Tools");
                 Wizard.Answer("OK");
+                Wizard.Raise(tools, "OnLeave", System.EventArgs.Empty);
+                Assert.Equal(dir.DefaultTargetDirectory, dir.TargetDirectory);
+                // A cleared box names no drive.
+                tools.Text = "";
                 Wizard.Raise(tools, "OnLeave", System.EventArgs.Empty);
                 Assert.Equal(dir.DefaultTargetDirectory, dir.TargetDirectory);
             }
