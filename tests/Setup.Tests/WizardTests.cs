@@ -58,10 +58,18 @@ namespace SetupBootstrapper.Tests
                 int before = Directory.Exists(printed) ? Directory.GetFiles(printed).Length : 0;
                 Wizard.Answer("OK");
                 wizard.Click("btn_Print");
-                for (int i = 0; i < 100 && (!Directory.Exists(printed) || Directory.GetFiles(printed).Length == before); i++)
+                // The PDF printer creates its file empty and fills it afterwards: wait until pdfinfo
+                // reads the new file.
+                int pages = 0;
+                System.DateTime end = System.DateTime.Now.AddSeconds(10);
+                while (pages == 0 && System.DateTime.Now < end)
+                {
                     System.Threading.Thread.Sleep(100);
-                string pdf = Directory.GetFiles(printed).OrderBy(f => File.GetLastWriteTimeUtc(f)).Last();
-                Assert.True(TestFolder.Pages(pdf) > 1);
+                    if (Directory.Exists(printed) && Directory.GetFiles(printed).Length > before)
+                        try { pages = TestFolder.Pages(Directory.GetFiles(printed).OrderBy(f => File.GetLastWriteTimeUtc(f)).Last()); }
+                        catch (System.Exception) { }
+                }
+                Assert.True(pages > 1);
             }
         }
     
