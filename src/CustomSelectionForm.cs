@@ -67,7 +67,7 @@ namespace SetupBootstrapper
 
         /// <summary>
         /// Order matters: the group box must exist before the tooltip panel, radio buttons, labels
-        /// and folder rows are added to it, and UpdateContols needs the disk space label and folder
+        /// and folder rows are added to it, and UpdateControls needs the disk space label and folder
         /// rows in place before it runs.
         /// </summary>
         private void initControls()
@@ -81,7 +81,7 @@ namespace SetupBootstrapper
             initCstmDirs();
             // Runs once to push the preset radio choice into the package request and row text,
             // then the box starts hidden.
-            UpdateContols();
+            UpdateControls();
             GroupBoxHide();
 
             //Add this sub package as selection to the package
@@ -392,21 +392,21 @@ namespace SetupBootstrapper
 
         private void radioInstall_CheckedChanged(object sender, EventArgs e)
         {
-            UpdateContols();
+            UpdateControls();
         }
 
         private void radioUpdate_CheckedChanged(object sender, EventArgs e)
         {
-            UpdateContols();
+            UpdateControls();
         }
 
         private void radioReinstall_CheckedChanged(object sender, EventArgs e)
         {
-            UpdateContols();
+            UpdateControls();
         }
 
         /// <summary>
-        /// Uninstall has no branch in UpdateContols, so its request is set here before the shared
+        /// Uninstall has no branch in UpdateControls, so its request is set here before the shared
         /// refresh.
         /// </summary>
         private void radioUninstall_CheckedChanged(object sender, EventArgs e)
@@ -415,19 +415,19 @@ namespace SetupBootstrapper
             {
                 package.SetRequest(Request.uninstall);
             }
-            UpdateContols();
+            UpdateControls();
         }
 
         private void radioIgnore_CheckedChanged(object sender, EventArgs e)
         {
-            UpdateContols();
+            UpdateControls();
         }
 
         /// <summary>
         /// When the parent is being installed or updated, a missing or outdated child is forced to
         /// install or update and every button is locked; otherwise all buttons are unlocked.
         /// </summary>
-        public void UpdateContols()
+        public void UpdateControls()
         {
             if (package.Parent != null)
             {
@@ -576,7 +576,7 @@ namespace SetupBootstrapper
             // Child rows recheck the lock rule each time they open, since the parent's request may
             // have changed.
             if (package.Parent != null)
-                UpdateContols();
+                UpdateControls();
         }
     }
 

@@ -134,7 +134,7 @@ namespace SetupBootstrapper
                     break;
                 }
 
-                dir = resolveSytemFolders(directoryID);
+                dir = resolveSystemFolders(directoryID);
                 if (dir != directoryID)
                 {
                     path = path.Insert(0, dir + "\\");
@@ -237,8 +237,8 @@ namespace SetupBootstrapper
                             {
                                 if (target.Contains('\\'))
                                 {
-                                    cAD = target.Replace("[CommonAppDataFolder]", resolveSytemFolders("CommonAppDataFolder") + "\\");
-                                    cAD = cAD.Replace("[AppDataFolder]", resolveSytemFolders("AppDataFolder") + "\\");
+                                    cAD = target.Replace("[CommonAppDataFolder]", resolveSystemFolders("CommonAppDataFolder") + "\\");
+                                    cAD = cAD.Replace("[AppDataFolder]", resolveSystemFolders("AppDataFolder") + "\\");
                                 }
                             }
                         }
@@ -258,8 +258,8 @@ namespace SetupBootstrapper
                     {
                         if (target.Contains('\\'))
                         {
-                            cAD = target.Replace("[CommonAppDataFolder]", resolveSytemFolders("CommonAppDataFolder") + "\\");
-                            cAD = cAD.Replace("[AppDataFolder]", resolveSytemFolders("AppDataFolder") + "\\");
+                            cAD = target.Replace("[CommonAppDataFolder]", resolveSystemFolders("CommonAppDataFolder") + "\\");
+                            cAD = cAD.Replace("[AppDataFolder]", resolveSystemFolders("AppDataFolder") + "\\");
                         }
                     }
                 }
@@ -335,7 +335,7 @@ namespace SetupBootstrapper
         /// Maps known MSI system folder IDs to this machine's paths; any other ID comes back
         /// unchanged, which callers use as the "not a system folder" signal.
         /// </summary>
-        string resolveSytemFolders(string dir)
+        string resolveSystemFolders(string dir)
         {
             string systemFolder = dir;
             switch (systemFolder)

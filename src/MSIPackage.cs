@@ -234,7 +234,7 @@ namespace SetupBootstrapper
             // The linked selection forms are refreshed so their controls match the new request.
             foreach (CustomSelectionForm csf in childs)
             {
-                csf.UpdateContols();
+                csf.UpdateControls();
             }
         }
 

@@ -48,7 +48,7 @@ namespace SetupBootstrapper
                 string driveLabel = drive.IsReady ? drive.VolumeLabel : "";
                 while (driveLabel != volumeLabel)
                 {
-                    DriveInfo searchedDrive = searchVolumLabel(volumeLabel);
+                    DriveInfo searchedDrive = searchVolumeLabel(volumeLabel);
                     if (searchedDrive == null || driveLabel == null)
                     {
                         if (counter >= 7)
@@ -85,7 +85,7 @@ namespace SetupBootstrapper
             return file;
         }
 
-        private DriveInfo searchVolumLabel(String label)
+        private DriveInfo searchVolumeLabel(String label)
         {
             DriveInfo[] drives = DriveInfo.GetDrives();
             foreach (DriveInfo drive in drives)

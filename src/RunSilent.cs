@@ -85,7 +85,7 @@ namespace SetupBootstrapper
 
             package.PackageStatusUpdate += new msiStatus(package_MsiStatusUpdate);
             package.NewMsiMessage += new msiMessage(package_NewMsiMessage);
-            package.MsiProgessUpdate += new msiProgress(package_MsiProgessUpdate);
+            package.MsiProgressUpdate += new msiProgress(package_MsiProgressUpdate);
             package.ReportError += new msiError(package_ReportError);
         }
 
@@ -106,7 +106,7 @@ namespace SetupBootstrapper
         /// Splits on spaces, e.g. "1: 2 2: 150 3: 0" gives [1] = "2" (message type) and [3] =
         /// "150".
         /// </summary>
-        private void package_MsiProgessUpdate(string message)
+        private void package_MsiProgressUpdate(string message)
         {
             string[] progressData = message.Split(' ');
             switch (progressData[1])

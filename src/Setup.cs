@@ -292,14 +292,14 @@ namespace SetupBootstrapper
             // 5 out of 5.
             int count = msiFiles.Count() + mspFiles.Count();            
 
-            foreach (string msiPAckage in msiFiles)
+            foreach (string msiPackage in msiFiles)
             {
                 InstallUIOptions installerUI = InstallUIOptions.Silent;
                 foreach (string msiname in config.FullUiList)
                 {
                     // The test is whether the configured entry contains the file name, so an entry
                     // may hold a longer string that includes it.
-                    if (msiname.Contains(Path.GetFileName(msiPAckage)))
+                    if (msiname.Contains(Path.GetFileName(msiPackage)))
                         installerUI = InstallUIOptions.Full;
                 }
                 bool upgrade = false;
@@ -307,9 +307,9 @@ namespace SetupBootstrapper
                 {
                     // The "_64bit" part is dropped so that one entry in the upgrade list covers
                     // both the 32- and 64-bit build.
-                    if (msiname.Contains(Path.GetFileName(msiPAckage).Replace("_64bit", ""))) upgrade = true;
+                    if (msiname.Contains(Path.GetFileName(msiPackage).Replace("_64bit", ""))) upgrade = true;
                 }
-                MSIPackage packageToAdd = new MSIPackage(msiPAckage, installerUI, InstallLog, upgrade);
+                MSIPackage packageToAdd = new MSIPackage(msiPackage, installerUI, InstallLog, upgrade);
                 // Both builds of the main installer get priority 1; getMainMsiPackage then picks
                 // the one for the chosen platform.
                 if (Path.GetFileName(packageToAdd.PackageFile).Replace("_64bit", "") == config.MainMSI)
@@ -319,7 +319,7 @@ namespace SetupBootstrapper
                 {
                     foreach (var file in media.Files)
                     {
-                        if (Path.GetFileName(msiPAckage) == file)
+                        if (Path.GetFileName(msiPackage) == file)
                         {
                             // When a file appears in more than one media entry, the last one wins.
                             packageToAdd.SetMedia(media);
@@ -338,15 +338,15 @@ namespace SetupBootstrapper
                 MsiScanStatusUpdate(loop++, count);
             }
 
-            foreach (string mspPAckage in mspFiles)
+            foreach (string mspPackage in mspFiles)
             {
                 InstallUIOptions installerUI = InstallUIOptions.Silent;
                 foreach (string mspname in config.FullUiList)
                 {
-                    if (mspname.Contains(Path.GetFileName(mspPAckage)))
+                    if (mspname.Contains(Path.GetFileName(mspPackage)))
                         installerUI = InstallUIOptions.Full;
                 }
-                mspPackages.Add(new MSPPackage(mspPAckage, installerUI, InstallLog));
+                mspPackages.Add(new MSPPackage(mspPackage, installerUI, InstallLog));
                 MsiScanStatusUpdate(loop++, count);
             }
             

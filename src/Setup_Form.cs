@@ -1146,7 +1146,7 @@ namespace SetupBootstrapper
 
             package.PackageStatusUpdate += new msiStatus(package_MsiStatusUpdate);
             package.NewMsiMessage += new msiMessage(package_NewMsiMessage);
-            package.MsiProgessUpdate += new msiProgress(package_MsiProgessUpdate);
+            package.MsiProgressUpdate += new msiProgress(package_MsiProgressUpdate);
             package.ReportError += new msiError(package_ReportError);
 
             this.updateExecuteList(this.executeList, package, runningGroup);
@@ -1194,7 +1194,7 @@ namespace SetupBootstrapper
         /// fields[7]="1". The odd indices hold the values of message fields 1 to 4, and field 1
         /// picks the case below.
         /// </summary>
-        private void package_MsiProgessUpdate(string message)
+        private void package_MsiProgressUpdate(string message)
         {
             string[] fields = message.Split(' ');
             switch (fields[1])
@@ -1809,7 +1809,7 @@ namespace SetupBootstrapper
 
             foreach (CustomSelectionForm form in this.customSelections)
             {
-                form.UpdateContols();
+                form.UpdateControls();
             }
         }
 
@@ -1934,7 +1934,7 @@ namespace SetupBootstrapper
                 {
                     foreach (CustomSelectionForm form in this.customSelections)
                     {
-                        form.UpdateContols();
+                        form.UpdateControls();
                     }
 
                     if (this.customSelections.Count > 0 && this.customSelections[0] != null)

@@ -42,7 +42,7 @@ namespace SetupBootstrapper
 
         public event msiStatus PackageStatusUpdate;
         public event msiMessage NewMsiMessage;
-        public event msiProgress MsiProgessUpdate;
+        public event msiProgress MsiProgressUpdate;
         public event msiError ReportError;
 
         #endregion
@@ -326,14 +326,14 @@ namespace SetupBootstrapper
         /// <returns></returns>
         private string swapTwoChars(string group)
         {
-            string swaped = "";
+            string swapped = "";
             // Works on character pairs. GUID groups 4 and 5 have even lengths (4 and 12).
             for (int i = 0; i <= (group.Length / 2) - 1; i++)
             {
                 string chars = group.Substring(i * 2, 2);
-                swaped += chars.Substring(1, 1) + chars.Substring(0, 1);
+                swapped += chars.Substring(1, 1) + chars.Substring(0, 1);
             }
-            return swaped;
+            return swapped;
         }
 
         /// <summary>
@@ -486,7 +486,7 @@ namespace SetupBootstrapper
                     // Progress after cancellation is not forwarded.
                     if ((message != "") && !cancel)
                     {
-                        MsiProgessUpdate(message);
+                        MsiProgressUpdate(message);
                     }
                     break;
                 case InstallMessage.ActionData

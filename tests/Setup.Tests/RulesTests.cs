@@ -27,7 +27,7 @@ namespace SetupBootstrapper.Tests
             {
                 package.PackageStatusUpdate += status => { };
                 package.NewMsiMessage += message => { };
-                package.MsiProgessUpdate += message => { };
+                package.MsiProgressUpdate += message => { };
                 package.ReportError += (name, error, message, code) => { };
             };
             setup.GetMsiPackages();
