@@ -229,15 +229,15 @@ namespace SetupBootstrapper
         /// </summary>
         private String getElcInstaller()
         {
-            List<String> temp = new List<String>();
+            List<String> candidates = new List<String>();
             if (elcPath != null)
             {
-                temp.Add(elcPath);
+                candidates.Add(elcPath);
             }
-            temp.Add("eLicenserControlSetup.exe");
-            temp.Add("Copy Protection Driver\\eLicenserControlSetup.exe");
-            temp.Add("Additional Content\\Copy Protection Driver\\eLicenserControlSetup.exe");
-            foreach (String filename in temp)
+            candidates.Add("eLicenserControlSetup.exe");
+            candidates.Add("Copy Protection Driver\\eLicenserControlSetup.exe");
+            candidates.Add("Additional Content\\Copy Protection Driver\\eLicenserControlSetup.exe");
+            foreach (String filename in candidates)
             {
                 if (File.Exists(Path.Combine(baseDir, filename)))
                 {
@@ -255,15 +255,15 @@ namespace SetupBootstrapper
         /// </summary>
         private Bitmap getExternalBitmaps(String filename)
         {
-            List<String> temp = new List<String>();
+            List<String> candidates = new List<String>();
             if (bitmapPath != null)
             {
-                temp.Add(Path.Combine(bitmapPath, filename));
+                candidates.Add(Path.Combine(bitmapPath, filename));
             }
-            temp.Add(filename);
-            temp.Add("Installer Data\\" + filename);
-            temp.Add("Additional Content\\Installer Data\\" + filename);
-            foreach (String name in temp)
+            candidates.Add(filename);
+            candidates.Add("Installer Data\\" + filename);
+            candidates.Add("Additional Content\\Installer Data\\" + filename);
+            foreach (String name in candidates)
             {
                 if (File.Exists(Path.Combine(baseDir, name)))
                 {
@@ -288,16 +288,16 @@ namespace SetupBootstrapper
         /// </summary>
         private Dictionary<Bitmap, int> getBillboardBitmaps()
         {
-            Dictionary<Bitmap, int> BBs = new Dictionary<Bitmap, int>();
-            List<String> temp = new List<String>();
+            Dictionary<Bitmap, int> slides = new Dictionary<Bitmap, int>();
+            List<String> candidates = new List<String>();
             if (bitmapPath != null)
             {
-                temp.Add(Path.Combine(bitmapPath, "bb"));
+                candidates.Add(Path.Combine(bitmapPath, "bb"));
             }
-            temp.Add("bb");
-            temp.Add("Installer Data\\bb");
-            temp.Add("Additional Content\\Installer Data\\bb");
-            foreach (String name in temp)
+            candidates.Add("bb");
+            candidates.Add("Installer Data\\bb");
+            candidates.Add("Additional Content\\Installer Data\\bb");
+            foreach (String name in candidates)
             {
                 if (Directory.Exists(Path.Combine(baseDir, name)))
                 {
@@ -329,7 +329,7 @@ namespace SetupBootstrapper
                             try
                             {
                                 Bitmap bitmap = new Bitmap(file);
-                                BBs.Add(bitmap, t);
+                                slides.Add(bitmap, t);
                             }
                             catch (Exception)
                             {
@@ -339,7 +339,7 @@ namespace SetupBootstrapper
                     }
                 }
             }
-            return BBs;
+            return slides;
         }
 
         /// <summary>
@@ -375,12 +375,12 @@ namespace SetupBootstrapper
         /// </summary>
         private String searchSetupxml()
         {
-            List<String> temp = new List<String>();
-            temp.Add("Setup.xml");
-            temp.Add("Installer Data\\Setup.xml");
-            temp.Add("Additional Content\\Installer Data\\Setup.xml");
+            List<String> candidates = new List<String>();
+            candidates.Add("Setup.xml");
+            candidates.Add("Installer Data\\Setup.xml");
+            candidates.Add("Additional Content\\Installer Data\\Setup.xml");
 
-            foreach (String filename in temp)
+            foreach (String filename in candidates)
             {
                 if (File.Exists(Path.Combine(baseDir, filename)))
                 {
@@ -403,7 +403,7 @@ namespace SetupBootstrapper
             reader.XmlResolver = null;
 
             String parent = "";
-            MSIGroup tempGroup = null;
+            MSIGroup currentGroup = null;
 
             while (reader.Read())
             {
@@ -496,11 +496,11 @@ namespace SetupBootstrapper
                                 {
                                     if (reader.Name == "name")
                                     {
-                                        tempGroup = new MSIGroup(reader.Value, "x64");
+                                        currentGroup = new MSIGroup(reader.Value, "x64");
                                     }
                                     if (reader.Name == "default" && reader.Value == "disabled")
                                     {
-                                        disabled.Add(tempGroup.Name);
+                                        disabled.Add(currentGroup.Name);
                                     }
                                     if (reader.Name == "Disk" && IsNumber(reader.Value))
                                     {
@@ -509,12 +509,12 @@ namespace SetupBootstrapper
                                         int diskNumber = Convert.ToInt32(reader.Value) - 1;
                                         if (diskNumber >= 0 && this.Media.Count > diskNumber)
                                         {
-                                            tempGroup.Media = this.Media[diskNumber];
+                                            currentGroup.Media = this.Media[diskNumber];
                                         }
                                     }
                                     if (reader.Name == "parent")
                                     {
-                                        parents.Add(tempGroup.Name, reader.Value);
+                                        parents.Add(currentGroup.Name, reader.Value);
                                     }
                                 }
                                 break;
@@ -573,9 +573,9 @@ namespace SetupBootstrapper
                                     // Packages inside a group element belong to that group.
                                     // Packages outside any group are still collected in the flat
                                     // lists.
-                                    if (tempGroup != null)
+                                    if (currentGroup != null)
                                     {
-                                        tempGroup.AddFile(file);
+                                        currentGroup.AddFile(file);
                                     }
 
                                     if (fullUi == true)
@@ -593,9 +593,9 @@ namespace SetupBootstrapper
                                         // Anywhere else it sets the setup-wide shared directory.
                                         if (parent == "group")
                                         {
-                                            if (tempGroup != null)
+                                            if (currentGroup != null)
                                             {
-                                                tempGroup.SharedDir = reader.Value;
+                                                currentGroup.SharedDir = reader.Value;
                                             }
                                         }
                                         else
@@ -707,10 +707,10 @@ namespace SetupBootstrapper
                         switch (parent)
                         {
                             case "group":
-                                if (tempGroup != null)
+                                if (currentGroup != null)
                                 {
-                                    groups.Add(tempGroup);
-                                    tempGroup = null;
+                                    groups.Add(currentGroup);
+                                    currentGroup = null;
                                     parent = "";
                                 }
                                 break;
@@ -730,9 +730,9 @@ namespace SetupBootstrapper
                                 setupTitle = "Cytador " + reader.Value;
                                 break;
                             case "groupTitle":
-                                if (tempGroup != null)
+                                if (currentGroup != null)
                                 {
-                                    tempGroup.Title = reader.Value;
+                                    currentGroup.Title = reader.Value;
                                 }
                                 break;
                             default:

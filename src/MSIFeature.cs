@@ -158,7 +158,7 @@ namespace SetupBootstrapper
         /// </summary>
         string resolveRegistry(string folderID)
         {
-            string cAD = null;
+            string resolvedDir = null;
             using (Database db = new Database(msiFile, DatabaseOpenMode.ReadOnly))
             {
  
@@ -184,10 +184,10 @@ namespace SetupBootstrapper
                             System.Collections.IList list = db.ExecuteQuery("SELECT Condition FROM ControlEvent");
                             if (list.Contains(property))
                             {
-                                int temp = (int)db.ExecuteScalar("SELECT `Ordering` FROM `ControlEvent` WHERE `Condition` = ?", new Record(property));
-                                if (temp > ordering)
+                                int rowOrdering = (int)db.ExecuteScalar("SELECT `Ordering` FROM `ControlEvent` WHERE `Condition` = ?", new Record(property));
+                                if (rowOrdering > ordering)
                                 {
-                                    ordering = temp;
+                                    ordering = rowOrdering;
                                     propname = property;
                                 }
                             }
@@ -223,22 +223,22 @@ namespace SetupBootstrapper
                             string registryKey = registryHive + @"\" + key;
                             // The folder ID is the default value, so a missing value or key
                             // returns the ID, which the next check tests.
-                            cAD = (string)Registry.GetValue(registryKey,
+                            resolvedDir = (string)Registry.GetValue(registryKey,
                             valueName,
                             folderID);
                         }
 
                         // Registry gave nothing; take a backslash path from a CustomAction whose
                         // Source is this ID. If several match, the last one wins.
-                        if (cAD == folderID)
+                        if (resolvedDir == folderID)
                         {
                             List<string> targets = (List<string>)db.ExecuteStringQuery("SELECT `Target` FROM `CustomAction`WHERE `Source` = ?", new Record(folderID));
                             foreach (string target in targets)
                             {
                                 if (target.Contains('\\'))
                                 {
-                                    cAD = target.Replace("[CommonAppDataFolder]", resolveSystemFolders("CommonAppDataFolder") + "\\");
-                                    cAD = cAD.Replace("[AppDataFolder]", resolveSystemFolders("AppDataFolder") + "\\");
+                                    resolvedDir = target.Replace("[CommonAppDataFolder]", resolveSystemFolders("CommonAppDataFolder") + "\\");
+                                    resolvedDir = resolvedDir.Replace("[AppDataFolder]", resolveSystemFolders("AppDataFolder") + "\\");
                                 }
                             }
                         }
@@ -249,17 +249,17 @@ namespace SetupBootstrapper
                 }
 
 
-                // Same fallback for the case where an exception or an absent property left cAD
-                // null.
-                if ( cAD == null)
+                // Same fallback for the case where an exception or an absent property left
+                // resolvedDir null.
+                if ( resolvedDir == null)
                 {
                     List<string> targets = (List<string>)db.ExecuteStringQuery("SELECT `Target` FROM `CustomAction`WHERE `Source` = ?", new Record(folderID));
                     foreach (string target in targets)
                     {
                         if (target.Contains('\\'))
                         {
-                            cAD = target.Replace("[CommonAppDataFolder]", resolveSystemFolders("CommonAppDataFolder") + "\\");
-                            cAD = cAD.Replace("[AppDataFolder]", resolveSystemFolders("AppDataFolder") + "\\");
+                            resolvedDir = target.Replace("[CommonAppDataFolder]", resolveSystemFolders("CommonAppDataFolder") + "\\");
+                            resolvedDir = resolvedDir.Replace("[AppDataFolder]", resolveSystemFolders("AppDataFolder") + "\\");
                         }
                     }
                 }
@@ -268,7 +268,7 @@ namespace SetupBootstrapper
                 
             }
 
-            return cAD;
+            return resolvedDir;
         }
 
         /// <summary>

@@ -305,7 +305,7 @@ namespace SetupBootstrapper
         State checkInstallStates()
         {
             bool isAbsent = false;
-            bool orSame = false;
+            bool isPresent = false;
             
             foreach (MSIPackage package in Packages(selectedPlatform))
             {
@@ -319,20 +319,20 @@ namespace SetupBootstrapper
                 }
                 else if (package.Installstate == State.Same || package.Installstate == State.Older)
                 {
-                    orSame = true;
+                    isPresent = true;
                 }
             }
 
-            if (isAbsent && orSame)
+            if (isAbsent && isPresent)
             {
                 return State.Newer;
             }
 
-            else if (isAbsent && !orSame)
+            else if (isAbsent && !isPresent)
             {
                 return State.Absent;
             }
-            else if (!isAbsent && orSame)
+            else if (!isAbsent && isPresent)
             {
                 return State.Same;
             }

@@ -49,7 +49,7 @@ namespace SetupBootstrapper
             // The default priority is 3. Any Media row with a non-empty DiskPrompt raises it to 4,
             // and SetMedia can raise it further to 5 + disk number. Any database error leaves the
             // value it had reached.
-            int nr = 3; //low priority
+            int prio = 3; //low priority
             using (Database db = new Database(PackageFile, DatabaseOpenMode.ReadOnly))
             {
                 try
@@ -61,14 +61,14 @@ namespace SetupBootstrapper
                         {
                             if (diskPrompt != "")
                             {
-                                nr = 4; //install on high priority
+                                prio = 4; //install on high priority
                             }
                         }
                     }
                 }
                 catch (Exception) { }
             }
-            return nr;
+            return prio;
         }
 
         /// <summary>
@@ -138,7 +138,7 @@ namespace SetupBootstrapper
         private void getInstallOptions(bool alluser)
         {
             string options = "";
-            string options2 = "";
+            string featureOptions = "";
             foreach (CustomDir cDir in customDirs)
             {
                 // Both branches write the Pathname=value pair, so each custom folder is always
@@ -154,7 +154,7 @@ namespace SetupBootstrapper
                 {
                     //workaround for vSTsOUND 2012 Soundbank path, because only Program Files Folder was asked for which causes to an error
                     if ((cDir.TargetDirectory.Contains(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)) || cDir.TargetDirectory.Contains(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData))))
-                        options2 = "ADDLOCAL=ALL REMOVE=SFA_Shortcuts ";
+                        featureOptions = "ADDLOCAL=ALL REMOVE=SFA_Shortcuts ";
                 }
 
             }
@@ -169,7 +169,7 @@ namespace SetupBootstrapper
             // ALLUSERS=1 is appended only when requested. getInstallOptions is rebuilt before each
             // install, so the flag follows the current call.
             if (alluser) installOptions += "ALLUSERS=1 ";
-            installOptions += options2;
+            installOptions += featureOptions;
         }
 
         public void AddSelections(CustomSelectionForm selection)
@@ -254,21 +254,21 @@ namespace SetupBootstrapper
             // list stays empty, so no custom folders are offered.
             if (installState == State.Absent)
             {
-                Session s = null;
+                Session session = null;
                 try
                 {
                     // A silent internal UI keeps the costing actions from showing installer
                     // dialogs. The setting is global to the Installer, so later calls must set the
                     // UI they need again.
                     Installer.SetInternalUI(InstallUIOptions.Silent);
-                    s = Installer.OpenPackage(file, false);
+                    session = Installer.OpenPackage(file, false);
                     // These actions run in this order so feature costs are computed before GetCost
                     // is read. If one is skipped, GetCost can return zero or throw.
-                    s.DoAction("CostInitialize");
-                    s.DoAction("FileCost");
-                    s.DoAction("CostFinalize");
-                    s.DoAction("InstallValidate");
-                    foreach (FeatureInfo fInfo in s.Features)
+                    session.DoAction("CostInitialize");
+                    session.DoAction("FileCost");
+                    session.DoAction("CostFinalize");
+                    session.DoAction("InstallValidate");
+                    foreach (FeatureInfo fInfo in session.Features)
                     {
                         if (fInfo.Name == "SFA_Shortcuts")
                             vstSoundSCAvailable = true;
@@ -283,9 +283,9 @@ namespace SetupBootstrapper
                             featureList.Add(new MSIFeature(fInfo.Name, fInfo.Title, file, fInfo.Description, dirName, true, cost));
                         }
                     }
-                    s.Close();
+                    session.Close();
                 }
-                catch (InstallerException) { if (s != null) s.Close(); }
+                catch (InstallerException) { if (session != null) session.Close(); }
             }
 
             List<CustomDir> customDirs = new List<CustomDir>();
@@ -298,8 +298,8 @@ namespace SetupBootstrapper
         protected override void getProperties()
         {
             properties = new Dictionary<MSIProperty, string>();
-            foreach (MSIProperty chunk in Enum.GetValues(typeof(MSIProperty)))
-                properties.Add(chunk, getPropertyValue(chunk.ToString()));
+            foreach (MSIProperty property in Enum.GetValues(typeof(MSIProperty)))
+                properties.Add(property, getPropertyValue(property.ToString()));
             // This throws if ProductVersion is missing or not a valid version string, because
             // getPropertyValue returns "" in that case.
             version = new Version(properties[MSIProperty.ProductVersion]);
@@ -389,24 +389,24 @@ namespace SetupBootstrapper
             long dSpace = 0;
             if (installState == State.Absent)
             {
-                Session s = null;
+                Session session = null;
                 try
                 {
                     Installer.SetInternalUI(InstallUIOptions.Silent);
-                    s = Installer.OpenPackage(file, false);
-                    s.DoAction("CostInitialize");
-                    s.DoAction("FileCost");
-                    s.DoAction("CostFinalize");
-                    s.DoAction("InstallValidate");
-                    foreach (FeatureInfo fInfo in s.Features)
+                    session = Installer.OpenPackage(file, false);
+                    session.DoAction("CostInitialize");
+                    session.DoAction("FileCost");
+                    session.DoAction("CostFinalize");
+                    session.DoAction("InstallValidate");
+                    foreach (FeatureInfo fInfo in session.Features)
                     {
                         InstallState rState = fInfo.RequestState;
                         long cost = fInfo.GetCost(false, false, InstallState.Local);
                         dSpace += cost;
                     }
-                    s.Close();
+                    session.Close();
                 }
-                catch (InstallerException) { if (s != null) s.Close(); }
+                catch (InstallerException) { if (session != null) session.Close(); }
             }
             return dSpace;
         }
@@ -457,7 +457,7 @@ namespace SetupBootstrapper
             getInstallOptions(alluser);
             if (checkDiskChange())
             {
-                ExternalUIHandler uiHandler = actionStartHandler;
+                ExternalUIHandler uiHandler = externalUIHandler;
                 if (uiOptions == InstallUIOptions.Silent)
                     Installer.SetExternalUI(uiHandler, ilm);
                 else
@@ -495,7 +495,7 @@ namespace SetupBootstrapper
 
         private bool uninstall(InstallUIOptions options, bool log)
         {
-            ExternalUIHandler uiHandler = actionStartHandler;
+            ExternalUIHandler uiHandler = externalUIHandler;
             Installer.SetExternalUI(uiHandler, ilm);
             try
             {
@@ -525,7 +525,7 @@ namespace SetupBootstrapper
         {
             if (checkDiskChange())
             {
-                ExternalUIHandler uiHandler = actionStartHandler;
+                ExternalUIHandler uiHandler = externalUIHandler;
                 Installer.SetExternalUI(uiHandler, ilm);
                 try
                 {

@@ -41,19 +41,19 @@ namespace SetupBootstrapper
         {
             properties = new Dictionary<MSIProperty, string>();
             updateableVersions = new List<Version>();
-            foreach (MSIProperty t in Enum.GetValues(typeof(MSIProperty)))
-                properties.Add(t, getPropertyValue(t.ToString()));
+            foreach (MSIProperty property in Enum.GetValues(typeof(MSIProperty)))
+                properties.Add(property, getPropertyValue(property.ToString()));
             properties[MSIProperty.ProductName] = properties[MSIProperty.TargetProductName];           
-            PatchPackage p = new PatchPackage(file);
+            PatchPackage patch = new PatchPackage(file);
             // For a patch, the summary information Template field holds the target product codes.
-            properties[MSIProperty.ProductCode] = p.SummaryInfo.Template;
-            string[] transforms = p.GetTransforms();
+            properties[MSIProperty.ProductCode] = patch.SummaryInfo.Template;
+            string[] transforms = patch.GetTransforms();
             // Each transform name is cut at its first "To": the text before it gives a source
             // version, the text after it a target. The target comes from the first transform only.
             version = getVersionFromString(transforms[0].Split(new string[] { "To" }, StringSplitOptions.None)[1]);
-            foreach (string s in transforms)
-                updateableVersions.Add(getVersionFromString(s.Split(new string[] { "To" }, StringSplitOptions.None)[0]));           
-            p.Close();
+            foreach (string transform in transforms)
+                updateableVersions.Add(getVersionFromString(transform.Split(new string[] { "To" }, StringSplitOptions.None)[0]));           
+            patch.Close();
         }                
 
         private Version getVersionFromString(string vstring)
@@ -178,7 +178,7 @@ namespace SetupBootstrapper
 
         private bool update(InstallUIOptions uiOptions, bool log)
         {
-            ExternalUIHandler handler=new ExternalUIHandler(actionStartHandler);
+            ExternalUIHandler handler=new ExternalUIHandler(externalUIHandler);
             // When silent, messages reach the handler as selected by ilm; otherwise the handler
             // gets none and the full installer UI is shown.
             if (uiOptions == InstallUIOptions.Silent) Installer.SetExternalUI(handler, WindowsInstallerPackage.ilm);            
@@ -215,8 +215,8 @@ namespace SetupBootstrapper
         {
             string log = base.WriteLog();
             log += "\r\nupdate for Versions: ";
-            foreach (Version vv in updateableVersions)
-                log += "\r\ntransfom: " + vv.ToString();
+            foreach (Version updateableVersion in updateableVersions)
+                log += "\r\ntransfom: " + updateableVersion.ToString();
             installLog.Write(log);
             return log;
         }

@@ -383,15 +383,15 @@ namespace SetupBootstrapper
                 {
                     if (Path.GetFileName(package.PackageFile) == item.Key)
                     {
-                        foreach (var package2 in ungroupedMsiPackages.Packages(selectedPlatform))
+                        foreach (var parentPackage in ungroupedMsiPackages.Packages(selectedPlatform))
                         {
-                            if (Path.GetFileName(package2.PackageFile) == item.Value)
+                            if (Path.GetFileName(parentPackage.PackageFile) == item.Value)
                             {
-                                package.Parent = package2;
+                                package.Parent = parentPackage;
                             }
-                            else if (!package.PlatformPairAvail && Path.GetFileName(package2.PackageFile).Replace("_64bit", "") == item.Value)
+                            else if (!package.PlatformPairAvail && Path.GetFileName(parentPackage.PackageFile).Replace("_64bit", "") == item.Value)
                             {
-                                package.Parent = package2;
+                                package.Parent = parentPackage;
                             }
                         }
                     }
@@ -501,11 +501,11 @@ namespace SetupBootstrapper
                         }
                     }
                 }
-                foreach (var pac in ungroupedMsiPackages.CustomDirs)
+                foreach (var dir in ungroupedMsiPackages.CustomDirs)
                 {
-                    if (pac.Pathname == customDir.Pathname && pac != customDir)
+                    if (dir.Pathname == customDir.Pathname && dir != customDir)
                     {
-                        pac.TargetDirectory = customDir.TargetDirectory;
+                        dir.TargetDirectory = customDir.TargetDirectory;
                     }
                 }
             }
@@ -529,11 +529,11 @@ namespace SetupBootstrapper
                     {
                         if (package.Request == Request.install)
                         {
-                            foreach (var dir2 in package.CustomDirs)
+                            foreach (var otherDir in package.CustomDirs)
                             {
-                                if (dir2.Pathname == dir.Pathname && dir2 != dir)
+                                if (otherDir.Pathname == dir.Pathname && otherDir != dir)
                                 {
-                                    cost += dir2.Cost;
+                                    cost += otherDir.Cost;
                                 }
                             }
                         }
@@ -549,13 +549,13 @@ namespace SetupBootstrapper
                     {
                         if (package.Request == Request.install)
                         {
-                            foreach (var dir2 in package.CustomDirs)
+                            foreach (var otherDir in package.CustomDirs)
                             {
-                                if (dir2.Pathname == sharedDir && group.SharedDir == null)
+                                if (otherDir.Pathname == sharedDir && group.SharedDir == null)
                                 {
-                                    if (dir2.Pathname == dir.Pathname && dir2 != dir)
+                                    if (otherDir.Pathname == dir.Pathname && otherDir != dir)
                                     {
-                                        cost += dir2.Cost;
+                                        cost += otherDir.Cost;
                                     }
                                 }
                             }
@@ -567,13 +567,13 @@ namespace SetupBootstrapper
             {
                 if (package.Request == Request.install)
                 {
-                    foreach (var dir2 in package.CustomDirs)
+                    foreach (var otherDir in package.CustomDirs)
                     {
-                        if (dir2.Pathname == sharedDir)
+                        if (otherDir.Pathname == sharedDir)
                         {
-                            if (dir2.Pathname == dir.Pathname && dir2 != dir)
+                            if (otherDir.Pathname == dir.Pathname && otherDir != dir)
                             {
-                                cost += dir2.Cost;
+                                cost += otherDir.Cost;
                             }
                         }
                     }

@@ -79,7 +79,7 @@ namespace SetupBootstrapper
 
         #region Parameters
 
-        private Process p = new Process();
+        private Process linkProcess = new Process();
         private List<Label> executeList = new List<Label>();
         private List<PictureBox> oks;
         /// <summary>
@@ -103,7 +103,7 @@ namespace SetupBootstrapper
         /// <summary>
         /// This is the character offset reached in rt_License while printing.
         /// </summary>
-        private int checkPrint;
+        private int printOffset;
         private List<CustomSelectionForm> customSelections;
 
         private int progressCount;
@@ -1717,7 +1717,7 @@ namespace SetupBootstrapper
         {
             // The link text is handed to the shell, which opens it with the default handler for
             // its scheme.
-            this.p = Process.Start(e.LinkText);
+            this.linkProcess = Process.Start(e.LinkText);
         }
 
         private void rb_Agree_CheckedChanged(object sender, EventArgs e)
@@ -1758,15 +1758,15 @@ namespace SetupBootstrapper
         {
             // The character offset is reset so every print job starts at the beginning of the
             // licence.
-            this.checkPrint = 0;
+            this.printOffset = 0;
         }
 
         private void printDocument1_PrintPage(object sender, PrintPageEventArgs e)
         {
-            // checkPrint carries the offset reached on this page into the next PrintPage call.
+            // printOffset carries the offset reached on this page into the next PrintPage call.
             // Pages are requested until it reaches the end of the text.
-            this.checkPrint = this.rt_License.Print(this.checkPrint, this.rt_License.TextLength, e);
-            if (this.checkPrint < this.rt_License.TextLength)
+            this.printOffset = this.rt_License.Print(this.printOffset, this.rt_License.TextLength, e);
+            if (this.printOffset < this.rt_License.TextLength)
             {
                 e.HasMorePages = true;
             }

@@ -309,10 +309,10 @@ namespace SetupBootstrapper
         /// <returns>reversed string</returns>
         private string reverseString(string forward)
         {
-            char [] oc = forward.ToCharArray();
-            Array.Reverse(oc);
+            char [] chars = forward.ToCharArray();
+            Array.Reverse(chars);
             string reverse = "";
-            foreach (char c in oc)
+            foreach (char c in chars)
             {
                 reverse += c.ToString();
             }
@@ -422,19 +422,19 @@ namespace SetupBootstrapper
         {
             get
             {
-                string pfile = "platformdepending";
+                string pairFile = "platformdepending";
                 // Derives the counterpart file name, e.g. "Tool_64bit.msi" gives "Tool.msi" and
                 // "Tool.msi" gives "Tool_64bit.msi". Any other platform tests a fixed relative
                 // name in the working directory.
                 if (Platform == "x64")
                 {
-                    pfile = PackageFile.Replace("_64bit", "");
+                    pairFile = PackageFile.Replace("_64bit", "");
                 }
                 else if (Platform == "x86")
                 {
-                    pfile = PackageFile.Replace(".msi", "_64bit.msi");
+                    pairFile = PackageFile.Replace(".msi", "_64bit.msi");
                 }
-                if (File.Exists(pfile))
+                if (File.Exists(pairFile))
                 {
                     return true;
                 }
@@ -454,7 +454,7 @@ namespace SetupBootstrapper
         /// <param name="icon"></param>
         /// <param name="defaultButton"></param>
         /// <returns></returns>
-        protected MessageResult actionStartHandler(InstallMessage messageType, string message, MessageButtons buttons, MessageIcon icon, MessageDefaultButton defaultButton)
+        protected MessageResult externalUIHandler(InstallMessage messageType, string message, MessageButtons buttons, MessageIcon icon, MessageDefaultButton defaultButton)
         {
             switch (messageType)
             {
