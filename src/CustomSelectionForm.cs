@@ -107,7 +107,7 @@ namespace SetupBootstrapper
             groupBox.Size = new System.Drawing.Size(365, 326);
             groupBox.TabIndex = 0;
             groupBox.TabStop = true;
-            groupBox.Text = "" + rm.GetString("tab_Customize") + " " + package.Title;
+            groupBox.Text = rm.GetString("tab_Customize") + " " + package.Title;
             groupBox.Font = new Font("Segoe UI", 9, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
             //Add control to list
             Controls[1] = groupBox;
@@ -630,7 +630,7 @@ namespace SetupBootstrapper
 
             // The text box starts with the shortened path, and the full path comes back on enter
             // or click.
-            textbox.Text = this.TextBoxText(); ;
+            textbox.Text = this.TextBoxText();
 
             //Explicitly set Font to Segoe UI - 9 Points to overwrite Validations
             textbox.Font = new Font("Segoe UI", 9, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));

@@ -337,8 +337,7 @@ namespace SetupBootstrapper
         /// </summary>
         string resolveSystemFolders(string dir)
         {
-            string systemFolder = dir;
-            switch (systemFolder)
+            switch (dir)
             {
                 case "ProgramFilesFolder": dir = MSIFeature.programFilesX86;
                     break;

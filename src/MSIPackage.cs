@@ -340,11 +340,7 @@ namespace SetupBootstrapper
                         if (dirName != "" && dirName != "PROGRAMMENUDIR" && properties[MSIProperty.ProductCode] != "{490BF87E-1F75-4453-BF55-9F540543A3CA}") //Hack for a specific product
                         {
                             IList query2 = db.ExecuteQuery("SELECT Argument FROM ControlEvent");
-                            if (query2.Contains(dirName))
-                            {
-                                string evt = (string)db.ExecuteScalar("SELECT `Event` FROM `ControlEvent` WHERE `Argument` = ?", new Record(dirName));
-                            }
-                            else
+                            if (!query2.Contains(dirName))
                                 dirName = "";
                         }
                         else
@@ -400,9 +396,7 @@ namespace SetupBootstrapper
                     session.DoAction("InstallValidate");
                     foreach (FeatureInfo fInfo in session.Features)
                     {
-                        InstallState rState = fInfo.RequestState;
-                        long cost = fInfo.GetCost(false, false, InstallState.Local);
-                        dSpace += cost;
+                        dSpace += fInfo.GetCost(false, false, InstallState.Local);
                     }
                     session.Close();
                 }
@@ -457,12 +451,11 @@ namespace SetupBootstrapper
             getInstallOptions(alluser);
             if (checkDiskChange())
             {
-                ExternalUIHandler uiHandler = externalUIHandler;
                 if (uiOptions == InstallUIOptions.Silent)
-                    Installer.SetExternalUI(uiHandler, ilm);
+                    Installer.SetExternalUI(externalUIHandler, ilm);
                 else
                 {
-                    Installer.SetExternalUI(uiHandler, InstallLogModes.None);
+                    Installer.SetExternalUI(externalUIHandler, InstallLogModes.None);
                     Installer.SetInternalUI(InstallUIOptions.Full);
                     // In full UI mode these properties are added so the package skips its
                     // setup-type page. They are appended after ALLUSERS and the other options.
@@ -495,8 +488,7 @@ namespace SetupBootstrapper
 
         private bool uninstall(InstallUIOptions options, bool log)
         {
-            ExternalUIHandler uiHandler = externalUIHandler;
-            Installer.SetExternalUI(uiHandler, ilm);
+            Installer.SetExternalUI(externalUIHandler, ilm);
             try
             {
                 //uninstall
@@ -525,8 +517,7 @@ namespace SetupBootstrapper
         {
             if (checkDiskChange())
             {
-                ExternalUIHandler uiHandler = externalUIHandler;
-                Installer.SetExternalUI(uiHandler, ilm);
+                Installer.SetExternalUI(externalUIHandler, ilm);
                 try
                 {
                     Installer.SetInternalUI(options);

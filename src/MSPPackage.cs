@@ -83,7 +83,7 @@ namespace SetupBootstrapper
                     // yields "". The database is opened once per property.
                     System.Collections.IList list = db.ExecuteQuery("SELECT Property FROM MsiPatchMetadata", new Record(0));
                     if (list.Contains(propName))
-                        val = (string)db.ExecuteScalar("SELECT `Value` FROM `MsiPatchMetadata` WHERE `Property` = ?", new Record(new object[] { propName }));
+                        val = (string)db.ExecuteScalar("SELECT `Value` FROM `MsiPatchMetadata` WHERE `Property` = ?", new Record(propName));
                 }
 
                 catch (Exception)
@@ -178,13 +178,12 @@ namespace SetupBootstrapper
 
         private bool update(InstallUIOptions uiOptions, bool log)
         {
-            ExternalUIHandler handler=new ExternalUIHandler(externalUIHandler);
             // When silent, messages reach the handler as selected by ilm; otherwise the handler
             // gets none and the full installer UI is shown.
-            if (uiOptions == InstallUIOptions.Silent) Installer.SetExternalUI(handler, WindowsInstallerPackage.ilm);            
+            if (uiOptions == InstallUIOptions.Silent) Installer.SetExternalUI(externalUIHandler, ilm);            
             else
             {
-                Installer.SetExternalUI(handler, InstallLogModes.None);
+                Installer.SetExternalUI(externalUIHandler, InstallLogModes.None);
                 Installer.SetInternalUI(InstallUIOptions.Full);
             }
             try

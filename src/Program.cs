@@ -81,7 +81,7 @@ namespace SetupBootstrapper
                         // console lets silent and help output show up in the command window that
                         // started it.
                         AttachConsole(ATTACH_PARENT_PROCESS);
-                        RunSilent run = new RunSilent(productDir, forceX86, uninstall, allUsers);
+                        new RunSilent(productDir, forceX86, uninstall, allUsers);
 
                     }
                     else if (help)

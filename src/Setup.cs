@@ -442,17 +442,15 @@ namespace SetupBootstrapper
             // packages are left out; groups are always listed.
             Dictionary<string, Request> list = new Dictionary<string, Request>();
 
-            foreach (ICustomizable packageOrGroup in ungroupedMsiPackages.Packages(selectedPlatform))
+            foreach (MSIPackage package in ungroupedMsiPackages.Packages(selectedPlatform))
             {
-                var package = packageOrGroup as MSIPackage;
                 if (!config.Hidden.Contains(Path.GetFileName(package.PackageFile)))
-                    list.Add(packageOrGroup.Title, packageOrGroup.Request);
+                    list.Add(package.Title, package.Request);
             }
-            foreach (ICustomizable packageOrGroup in mspPackages)
+            foreach (MSPPackage package in mspPackages)
             {
-                var package = packageOrGroup as MSPPackage;
                 if (!config.Hidden.Contains(Path.GetFileName(package.PackageFile)))
-                    list.Add(packageOrGroup.Title, packageOrGroup.Request);
+                    list.Add(package.Title, package.Request);
             }
             foreach (ICustomizable packageOrGroup in groups)
             {

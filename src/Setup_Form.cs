@@ -1045,7 +1045,7 @@ namespace SetupBootstrapper
             {
                 // This is integer division of the bar's 1000 steps. With 3 packages each gets 333,
                 // so the bar reaches 999 at most from package steps.
-                this.progressIncStep = this.pb_Complete.Maximum / this.setup.PackageCount();
+                this.progressIncStep = this.pb_Complete.Maximum / count;
             }
             else
             {
@@ -1289,10 +1289,9 @@ namespace SetupBootstrapper
 
             executeList.Clear();
 
-            Dictionary<string, Request> tmp, install = new Dictionary<string, Request>(), update = new Dictionary<string, Request>(), reinstall = new Dictionary<string, Request>(), uninstall = new Dictionary<string, Request>();
+            Dictionary<string, Request> install = new Dictionary<string, Request>(), update = new Dictionary<string, Request>(), reinstall = new Dictionary<string, Request>(), uninstall = new Dictionary<string, Request>();
 
-            tmp = this.setup.ExecuteList();
-            foreach (KeyValuePair<string, Request> keyValuePair in tmp)
+            foreach (KeyValuePair<string, Request> keyValuePair in this.setup.ExecuteList())
             {
                 switch (keyValuePair.Value)
                 {
@@ -1415,8 +1414,7 @@ namespace SetupBootstrapper
 
             this.oks.Clear();
 
-            Dictionary<string, Request> tmp = this.setup.ExecuteList();
-            foreach (KeyValuePair<string, Request> keyValuePair in tmp)
+            foreach (KeyValuePair<string, Request> keyValuePair in this.setup.ExecuteList())
             {
                 foreach (Label label in executeList)
                 {

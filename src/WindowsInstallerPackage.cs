@@ -355,8 +355,7 @@ namespace SetupBootstrapper
 
         private string getProductCode()
         {
-            string tmp = properties[MSIProperty.ProductCode].Replace("{", "");
-            return tmp.Replace("}","");
+            return properties[MSIProperty.ProductCode].Replace("{", "").Replace("}","");
         }
 
         #endregion

@@ -423,7 +423,6 @@ namespace Microsoft.Deployment.WindowsInstaller
         private string name;
         private string title;
         private string description;
-        private int? level;
 
         internal FeatureInfo(Session session, Table features, object[] row)
         {
@@ -431,7 +430,6 @@ namespace Microsoft.Deployment.WindowsInstaller
             name = (string)row[features.Column("Feature")];
             title = (string)row[features.Column("Title")];
             description = (string)row[features.Column("Description")];
-            level = (int?)row[features.Column("Level")];
         }
 
         public string Name
@@ -447,14 +445,6 @@ namespace Microsoft.Deployment.WindowsInstaller
         public string Description
         {
             get { return description; }
-        }
-
-        /// <summary>
-        /// Features of install level 0 are not installed; all others are installed locally.
-        /// </summary>
-        public InstallState RequestState
-        {
-            get { return level == 0 ? InstallState.Absent : InstallState.Local; }
         }
 
         /// <summary>
