@@ -152,7 +152,7 @@ namespace SetupBootstrapper
                 // removes SFA_Shortcuts. This applies only when the package has that feature.
                 if (cDir.Pathname == "VSTSOUNDINSTDIR" && vstSoundSCAvailable)
                 {
-                    //workaround for vSTsOUND 2012 Soundbank path, because only Program Files Folder was asked for which causes to an error
+                    //workaround for VST Sound 2012 Soundbank path, because only Program Files Folder was asked for which causes to an error
                     if ((cDir.TargetDirectory.Contains(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)) || cDir.TargetDirectory.Contains(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData))))
                         featureOptions = "ADDLOCAL=ALL REMOVE=SFA_Shortcuts ";
                 }

@@ -56,7 +56,7 @@ namespace SetupBootstrapper
         {
             get { return win64; }
         }
-        //SCanStatus
+        // Scan progress
         public event msiScanStatus MsiScanStatusUpdate;
         private string selectedPlatform;
         public string SelectedPlatform
@@ -139,7 +139,7 @@ namespace SetupBootstrapper
         }
 
         /// <summary>
-        /// decISIONTION FOR default platform (x64 or x86)
+        /// Decision for the default platform (x64 or x86)
         /// </summary>
         private void setDefaultPlatform() {
             if (win64)

@@ -488,8 +488,7 @@ namespace SetupBootstrapper
                         MsiProgressUpdate(message);
                     }
                     break;
-                case InstallMessage.ActionData
-                    :
+                case InstallMessage.ActionData:
                     break;
             }
             // Returning Cancel from this callback makes Windows Installer abort, so setting Cancel
